@@ -5,7 +5,7 @@ using System;
 
 namespace Boulder
 {
-    public class Boulder : DynamicItem
+    public class BoulderDynItem : DynamicItem
     {
         static bool init = false;
         static void Init()
@@ -18,7 +18,7 @@ namespace Boulder
         private static Rectangle[] SrcRects = new Rectangle[16];
         private int frameIndex;
 
-        public Boulder(Cell MyParentCell) : base(MyParentCell, TexLiquid, SolidType.Boulder, new Color(50, 50, 50))
+        public BoulderDynItem(Cell MyParentCell) : base(MyParentCell, TexLiquid, SolidType.Boulder, new Color(50, 50, 50))
         {
             if (!init)
             {

@@ -506,7 +506,7 @@ namespace Boulder
 			// Oxygen low sound loop
 			if (!AmIZombie)
 			{
-				AudioBoulder.SFXloopStatuses[(int)AudioBoulder.SFXID.OxygenLow] = Alive && Swimming && oxygenRemaining < 0.5f;
+				AudioBoulder.SFXloopStatuses[(int)AudioBoulder.SFXLOOPID.Warning] = Alive && Swimming && oxygenRemaining < 0.5f;
 			}
 		}
 
@@ -636,7 +636,7 @@ namespace Boulder
 
 			if (!AmIZombie)
 			{
-				if (Shop.Instance.Shown && Shop.Instance.CurrentMode == ShopMode.WaitBestTimesServer)
+				if (Shop.Instance.Shown && Shop.Instance.CurrentMode == Shop.Mode.WaitBestTimesServer)
 				{
 					if (velocity != Vector2.Zero)
 					{

@@ -74,7 +74,7 @@ namespace Boulder
         {
             switch (newSolidType)
             {
-                case SolidType.Boulder: return (new Boulder(MyParentCell)).ID;
+                case SolidType.Boulder: return (new BoulderDynItem(MyParentCell)).ID;
                 case SolidType.Empty: return -1;
                 default: throw new NotSupportedException();
             }

@@ -61,8 +61,9 @@ namespace Boulder
          else
             return;
 
-         // Straight-line distance in cells, truncated to int, from the player to the exit cell.
-         Distance = (int)Utils.PointDistance(Statics.mainChar.PosLevel, Level.Instance.EndCell.RealPosInLevel);
+         // Straight-line distance in cells, truncated to int, from the player to the exit cell; with
+         // zombies, to the nearest live zombie (-1 when none is left).
+         Distance = Main.V2Zombies ? FindDistanceZombie() : (int)Utils.PointDistance(Statics.mainChar.PosLevel, Level.Instance.EndCell.RealPosInLevel);
          anim.ReplayAnimation(anim.Animation);
 
          base.OnLaunch();

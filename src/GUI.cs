@@ -4,7 +4,7 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using MaximinusDataTypes;
 using Microsoft.Xna.Framework.Graphics;
-using Maximinus.DeepSpace;
+using Game = Maximinus.MaximinusGame;
 using System.Runtime.CompilerServices;
 
 
@@ -15,6 +15,7 @@ namespace Boulder
 		private const int BoxCenterX = 1150;
 		public static int ZombiesRemainingStartTime = -1;
 		public static GUI Instance = null;
+		private static Drawing2D Draw2D { get { return Game.Draw2D; } }
 		public UIBoxBoulder uiBoxMoney;
 		public UIBoxBoulder uiBoxDeathCount = new UIBoxBoulder(UIBoxBoulder.ID.Transparent1, new Point(120, 50), new Point(BoxCenterX, 177), UIBoxBoulder.CenterMode.Center);
 		public UIBoxBoulder uiBoxKillCount = new UIBoxBoulder(UIBoxBoulder.ID.Transparent1, new Point(120, 50), new Point(BoxCenterX, 254), UIBoxBoulder.CenterMode.Center);

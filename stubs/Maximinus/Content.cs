@@ -14,7 +14,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace Maximinus
 {
     /// <summary>
-    /// Manifest lines, one asset each ('#' starts a comment):
+    /// Manifest lines, one asset each (a line starting with '#' is a comment):
     ///   texture NAME W H COLOUR | layered NAME W H FRAMES COLOUR | region SHEET NAME W H COLOUR | sound NAME SECONDS
     /// COLOUR is #RRGGBB or #RRGGBBAA. Other files are read by the readers the game registers.
     /// </summary>
@@ -36,8 +36,8 @@ namespace Maximinus
                 foreach (string raw in File.ReadAllLines(file))
                 {
                     lineNumber++;
-                    string line = raw.Split('#')[0].Trim();
-                    if (line.Length == 0 || raw.TrimStart().StartsWith("#")) continue;
+                    string line = raw.Trim();
+                    if (line.Length == 0 || line.StartsWith("#")) continue;
                     string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                     int expected = f[0] == "texture" ? 5 : f[0] == "layered" ? 6 : f[0] == "region" ? 6 : f[0] == "sound" ? 3 : -1;
                     if (f.Length != expected)

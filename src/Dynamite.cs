@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using Maximinus;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace Boulder
+{
+   /// <summary>
+   /// TNT: B drops a lit stick in the player's cell; after the fuse it blows up every cell in its
+   /// radius (paying their minerals), kills the player inside and blows him back near it.
+   /// </summary>
+   public class Dynamite : Tool
+   {
+      /// <summary>
+      /// Fuse length in seconds; PersistentEntities.TNT times it.
+      /// </summary>
+      public static readonly float AnimationTime = 3f;
+      /// <summary>
+      /// Cells within 2.9 cells (ExplosionTest's margin) of the stick are hit: a 5x5 square
+      /// minus its corners.
+      /// </summary>
+      public const float ExplosionRadiusInCells = 3f;
+      const float BlowbackPower = 12f;
+
+      /// <summary>
+      /// The cell the stick lies in. Kept as a cell rather than a position, so the stick stays
+      /// on it when the world rotates.
+      /// </summary>
+      Cell anchorCell;
+      readonly List<Cell> cellsInRange = new List<Cell>();
+
+      public Dynamite(string description, int price, float reloadTime, float ratioNeededByShot)
+         : base(Tool.ID.TNT, Rectangle.Empty, Textures.Sheet.SourceRectangle("Dynamite"), true, description, price, reloadTime, ratioNeededByShot, false)
+      {}
+
+      public override void OnLaunch()
+      {
+         // Only one stick burns at a time: there is a single TNT item.
+         if (PersistentEntities.TNT.Alive || !rateOfFire.CanShoot(true))
+            return;
+         rateOfFire.Shoot();
+
+         anchorCell = Level.Instance.GetCell(Statics.mainChar.PosLevel);
+         Point center = anchorCell.RealPosInLevel;
+         int reach = (int)Math.Ceiling(ExplosionRadiusInCells);
+         cellsInRange.Clear();
+         for (int x = center.X - reach; x <= center.X + reach; x++)
+            for (int y = center.Y - reach; y <= center.Y + reach; y++)
+               if (Level.ExplosionTest(x, y, center, ExplosionRadiusInCells))
+               {
+                  Cell cell = Level.Instance.GetCell(x, y);
+                  // The level pulses these cells while the fuse burns.
+                  cell.IsInRangeOfTntExplosion = true;
+                  cellsInRange.Add(cell);
+               }
+
+         PersistentEntities.TNT.Start(StickWorldPos);
+         base.OnLaunch();
+      }
+
+      Vector2 StickWorldPos
+      {
+         get { return CameraBoulder.Instance.LevelPosToWorldPos(anchorCell.RealPosInLevel) + Vector2.One * Statics.MapCellSize / 2f; }
+      }
+
+      public override void ActualDraw(Vector2 noOffsetPos, bool veloSens, Character.MainState mainState, Vector2 cheatOffset)
+      {
+         // The stick is in the hand only while none is burning on the ground.
+         if (!PersistentEntities.TNT.Alive)
+            base.ActualDraw(noOffsetPos, veloSens, mainState, cheatOffset);
+      }
+
+      public override void DrawPersistentItem()
+      {
+         PersistentEntities.Item tnt = PersistentEntities.TNT;
+         tnt.Position = StickWorldPos;
+
+         // The fuse only goes off while the game runs, not under a menu or the shop.
+         if (Statics.UpdateGameplay && tnt.IgnitedTimer.IsFinished(MaximinusGame.gameTime))
+         {
+            tnt.End();
+            IsCurrentlyLaunched = false;
+            Transition.Shown = false;
+            // Level.MineCell stays silent on this frame: one blast, not one mining sound per cell.
+            PersistentEntities.TntExplosionFrame = MaximinusGame.CurrentFrame;
+            AudioBoulder.PlaySFX(AudioBoulder.SFXID.TNTExplosion, Statics.mainChar);
+            Level.Instance.ExplosionAt(tnt.Position, ExplosionRadiusInCells, BlowbackPower, cellsInRange, false);
+            cellsInRange.Clear();
+            return;
+         }
+
+         // The stick flashes red faster as the fuse burns down.
+         float burnt = (float)tnt.IgnitedTimer.ElapsedRatio(MaximinusGame.gameTime);
+         Color color = Utils.LerpColor(Color.White, Color.Red, MaximinusGame.PulsingRatio(MaximinusGame.gameTime, MathHelper.Lerp(0.5f, 0.1f, burnt)));
+         MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, CameraBoulder.Instance.WorldToScreenPos(tnt.Position), imageRect, color, 0f,
+            new Vector2(imageRect.Width / 2, imageRect.Height / 2), 1f, SpriteEffects.None, 0f);
+      }
+   }
+}
