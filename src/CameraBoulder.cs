@@ -49,6 +49,12 @@ namespace Boulder
         /// drift apart by a fraction.
         /// </summary>
         private Vector2 worldToScreenOffset;
+
+        /// <summary>
+        /// The level followed last frame: a new one (another level, or a restart) is jumped to
+        /// instead of glided to from where the previous one was left.
+        /// </summary>
+        private Level followedLevel;
         #endregion
 
         public CameraBoulder()
@@ -73,6 +79,11 @@ namespace Boulder
                 // jumps to the player instead of crossing the whole level from the last one.
                 SkipNextTransition = true;
                 return;
+            }
+            if (level != followedLevel)
+            {
+                followedLevel = level;
+                SkipNextTransition = true;
             }
 
             Vector2 target = ClampToLevel(Statics.mainChar.Position, level);
