@@ -83,9 +83,15 @@ namespace Boulder
         }
 
         /// <summary>
-        /// Colour of the chips: the colour of the mined material, as the map shows it.
+        /// Colour of the chips: the colour of the mined material, as the map shows it, lightened
+        /// so that chips flying over the same material still show.
         /// </summary>
         private static Color ChipColor(BaseType type)
+        {
+            return Color.Lerp(MaterialColor(type), Color.White, 0.35f);
+        }
+
+        private static Color MaterialColor(BaseType type)
         {
             switch (type)
             {

@@ -325,7 +325,7 @@ namespace Boulder
 						itemPos[i] -= Vector2.UnitY * 4;
 					}
 					else {
-						// Ring slots 1..8 sit every pi/4, starting at angle -3*pi/4 for i = 1.
+						// Ring slots 1..8 sit every pi/4, starting at angle -pi/2 (straight up) for i = 1.
 						// This layout has to match the sector maths in HandleInput, or the stick
 						// will pick a tool other than the one drawn under it.
 						double angl = MathHelper.PiOver4 * (i - 3);
@@ -468,7 +468,7 @@ namespace Boulder
 				// and adding 1 skips slot 0, which is the centre.
 				double angl = MyMath.AngleRadFromVectorNorm(Vector2.Normalize(pos));
 				angl += Math.PI / 8;
-				angl -= MathHelper.PiOver2;
+				angl += MathHelper.PiOver2;
 				angl = Utils.AngleRadInTwoPiRange(angl);
 				const double oneOverEightPi = MathHelper.PiOver4;
 				angl /= oneOverEightPi;

@@ -240,6 +240,12 @@ namespace Boulder
                 if (!this.condition1 && condition)
                     if (Id == ID.DoorStart)
                         Shop.Instance.Enable(Shop.Mode.Shop);
+                    // With zombies, the exit stays shut while any of them lives, and says so.
+                    else if (Id == ID.DoorEnd && Main.V2Zombies && DynamicItem.zombieItems.Exists(z => ((ZombieDynItem)z).IsObjZombieAlive))
+                    {
+                        GUI.ZombiesRemainingStartTime = MaximinusGame.CurrentFrame;
+                        GUI.Instance.uiBoxZombiesRemaining.Shown = true;
+                    }
                     else if (Id == ID.DoorEnd)
                     {
                         Progression.Save(Level.Instance.LevelNumber);
