@@ -422,9 +422,9 @@ namespace Boulder
 			{
 				var test = CameraBoulder.Instance.WorldPosToLevelPos(point);
 				var cell = Level.Instance.GetCell(test);
-				// Corners in hidden teleports never count as blocked. A quick test blocks on
-				// anything that isn't empty.
-				if ((quickTest_CenterPos_NoDynItems ? cell.BaseType != BaseType.Empty : !cell.CanReceiveNewSolid) && cell.BaseType != BaseType.HiddenTeleport)
+				// Corners in hidden teleports and elevator tracks (where the cabin carries the
+				// character) never count as blocked. A quick test blocks on anything that isn't empty.
+				if ((quickTest_CenterPos_NoDynItems ? cell.BaseType != BaseType.Empty : !cell.CanReceiveNewSolid) && cell.BaseType != BaseType.HiddenTeleport && cell.BaseType != BaseType.Elevator)
 				{
 					return true;
 				}

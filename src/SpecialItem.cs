@@ -241,7 +241,7 @@ namespace Boulder
                     if (Id == ID.DoorStart)
                         Shop.Instance.Enable(Shop.Mode.Shop);
                     // With zombies, the exit stays shut while any of them lives, and says so.
-                    else if (Id == ID.DoorEnd && Main.V2Zombies && DynamicItem.zombieItems.Exists(z => ((ZombieDynItem)z).IsObjZombieAlive))
+                    else if (Id == ID.DoorEnd && Main.V2Zombies && ExitLocator.FindDistanceZombie() != -1)
                     {
                         GUI.ZombiesRemainingStartTime = MaximinusGame.CurrentFrame;
                         GUI.Instance.uiBoxZombiesRemaining.Shown = true;
