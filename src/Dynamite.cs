@@ -36,8 +36,9 @@ namespace Boulder
 
       public override void OnLaunch()
       {
-         // Only one stick burns at a time: there is a single TNT item.
-         if (PersistentEntities.TNT.Alive || !rateOfFire.CanShoot(true))
+         // Only one stick burns at a time: there is a single TNT item. The gauge is asked first,
+         // so a press while the stick burns (the gauge refills with the fuse) flashes it.
+         if (!rateOfFire.CanShoot(true) || PersistentEntities.TNT.Alive)
             return;
          rateOfFire.Shoot();
 
@@ -55,8 +56,8 @@ namespace Boulder
                   cellsInRange.Add(cell);
                }
 
+         // Not marked as launched: the burning item is the state, and every press reaches here.
          PersistentEntities.TNT.Start(StickWorldPos);
-         base.OnLaunch();
       }
 
       Vector2 StickWorldPos
@@ -80,8 +81,6 @@ namespace Boulder
          if (Statics.UpdateGameplay && tnt.IgnitedTimer.IsFinished(MaximinusGame.gameTime))
          {
             tnt.End();
-            IsCurrentlyLaunched = false;
-            Transition.Shown = false;
             // Level.MineCell stays silent on this frame: one blast, not one mining sound per cell.
             PersistentEntities.TntExplosionFrame = MaximinusGame.CurrentFrame;
             AudioBoulder.PlaySFX(AudioBoulder.SFXID.TNTExplosion, Statics.mainChar);

@@ -74,7 +74,7 @@ namespace Boulder
          if (thrusting)
          {
             // The flame comes out under the pack, on the back (opposite the hand), flickering.
-            Vector2 pos = noOffsetPos + cheatOffset + new Vector2(veloSens ? -8f : 8f, 4f + imageRect.Height / 2 + flameRect.Height / 2);
+            Vector2 pos = noOffsetPos + cheatOffset + new Vector2(veloSens ? -14f : 14f, 2f + imageRect.Height / 2);
             float flicker = MathHelper.Lerp(0.7f, 1.1f, MaximinusGame.PulsingRatio(MaximinusGame.gameTime, 0.1f));
             MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, pos, flameRect, Color.White, 0f,
                new Vector2(flameRect.Width / 2, 0f), new Vector2(1f, flicker), SpriteEffects.None, 0f);

@@ -478,7 +478,8 @@ namespace Boulder
             PersistentEntities.ResetLevel();
             LoadRatio += progressStep;
 
-            Statics.mainChar.Money = Trial.IsTrial ? 5000 : 0;
+            // NEXT LEVEL keeps the money earned so far, as Character.Reset keeps the tools.
+            if (!Menus.DontResetMoneyAndTools) { Statics.mainChar.Money = Trial.IsTrial ? 5000 : 0; }
             if (Menus.DontResetMoneyAndTools)
             {
                 Menus.DontResetMoneyAndTools = false;

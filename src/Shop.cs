@@ -31,14 +31,14 @@ namespace Boulder
       #region LAYOUT
       const int Columns = 4;
       const int FirstToolSlot = 1;
-      static readonly Vector2 GridCenter = new Vector2(640, 395);
-      static readonly Vector2 GridSpacing = new Vector2(270, 180);
+      static readonly Vector2 GridCenter = new Vector2(640, 400);
+      static readonly Vector2 GridSpacing = new Vector2(270, 190);
       static readonly Vector2 TitlePos = new Vector2(90, 82);
       const float MoneyRightX = 1190;
       const float HintsY = 668;
-      static readonly Vector2 DescriptionPos = new Vector2(90, 618);
-      const float NameOffsetY = 72;
-      const float PriceOffsetY = 98;
+      static readonly Vector2 DescriptionPos = new Vector2(90, 620);
+      const float NameOffsetY = 68;
+      const float PriceOffsetY = 92;
       static readonly string Title = "SHOP";
       static readonly string Bought = "BOUGHT";
       static readonly string PleaseWait = "PLEASE WAIT";

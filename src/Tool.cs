@@ -243,7 +243,7 @@ namespace Boulder
             return;
          // The character sprite faces left and is flipped when facing right (veloSens), so the
          // hand is on the facing side and the back on the other.
-         Vector2 offset = new Vector2((veloSens != ImageOnBack) ? 8f : -8f, 4f);
+         Vector2 offset = ImageOnBack ? new Vector2(veloSens ? -14f : 14f, 2f) : new Vector2(veloSens ? 8f : -8f, 4f);
          MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, noOffsetPos + cheatOffset + offset, imageRect, Color.White, 0f,
             new Vector2(imageRect.Width / 2, imageRect.Height / 2), 1f, veloSens ? SpriteEffects.FlipHorizontally : SpriteEffects.None, 0f);
       }
