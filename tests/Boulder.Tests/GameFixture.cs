@@ -119,6 +119,107 @@ namespace Boulder.Tests
             Frames(3);
         }
 
+        #region Helpers that take the game somewhere
+        /// <summary>
+        /// Steps frames until the menu's selection can move again (its 0.2 s slide), after each
+        /// tap of Down.
+        /// </summary>
+        public void MenuDown(int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                Tap(Keys.Down);
+                Frames(12);
+            }
+        }
+
+        /// <summary>
+        /// From any state to the main menu over the title. The first test to get here claims the
+        /// pad with A, as a player does; later ones drop the level as MAIN MENU ? YES does.
+        /// </summary>
+        public void ToMainMenu()
+        {
+            ReleaseAll();
+            if (!Get(() => Statics.input.PadIndexFound))
+            {
+                Tap(Keys.A);
+                Assert.True(Get(() => Statics.input.PadIndexFound), "key A did not claim the pad");
+            }
+            else
+            {
+                Do(() =>
+                {
+                    CloseEverything();
+                    if (Level.Instance == null)
+                    {
+                        Menus.MainMenu.Enable();
+                    }
+                    else
+                    {
+                        Menus.deferredMainMenu = true;
+                        Main.fadeToBlackChange.Shown = true;
+                    }
+                });
+            }
+            Assert.True(FramesUntil(() => Level.Instance == null && Menus.MainMenu.Transition.Transition == 1f && Main.fadeToBlackChange.Transition == 0f, 600), "the main menu did not open");
+        }
+
+        /// <summary>
+        /// From any state to a fresh load of level number, with gameplay running. It loads as
+        /// Menus does once the screen is black, but without the fades: the tests of LEVEL CHOICE,
+        /// NEXT LEVEL and RESTART take those.
+        /// </summary>
+        public void StartLevel(int number)
+        {
+            if (!Get(() => Statics.input.PadIndexFound)) ToMainMenu();
+            ReleaseAll();
+            Do(() =>
+            {
+                CloseEverything();
+                Main.fadeToBlackChange.ForceResetWithoutTransition(false);
+                Main.loadBarChange.ForceResetWithoutTransition(false);
+                Menus.deferredLoadAndStartLevel = -1;
+                Level.LoadData(number);
+                new Level();
+            });
+            Assert.True(FramesUntil(() => Level.Instance != null && Level.Instance.Loaded && Level.Instance.LevelNumber == number
+                && Main.fadeToBlackChange.Transition == 0f && Statics.UpdateGameplay, 2000), "level " + number + " did not start");
+            // One frame of play, so the camera is on the player.
+            Frames(1);
+        }
+
+        /// <summary>
+        /// Runs on the game thread holding every cell-update worker's lock, as Menus does to drop
+        /// a level, so a test can change cells without racing the workers.
+        /// </summary>
+        public void Locked(Action action)
+        {
+            Do(() =>
+            {
+                foreach (object o in Level.UpdateThread.Locks_LevelInstance) Monitor.Enter(o);
+                try { action(); }
+                finally { foreach (object o in Level.UpdateThread.Locks_LevelInstance) Monitor.Exit(o); }
+            });
+        }
+
+        // Keys left down by a failed test would fire their releases into the next one.
+        private void ReleaseAll()
+        {
+            Do(() => held.Clear());
+            Frames(2);
+        }
+
+        private static void CloseEverything()
+        {
+            foreach (Menus m in new[] { Menus.Pause, Menus.ConfirmQuit, Menus.ConfirmRestartLevel, Menus.ConfirmMainMenu, Menus.MainMenu, Menus.EndLevel, Menus.EndLastLevel, Menus.ChooseLevel, Menus.Credits })
+                m.Transition.ForceResetWithoutTransition(false);
+            Map.Instance.ForceResetWithoutTransition(false);
+            Shop.Instance.ForceResetWithoutTransition(false);
+            GUI.ToolList.Instance.ForceResetWithoutTransition(false);
+            Menus.deferredRestartLevel = Menus.deferredMainMenu = Menus.DontResetMoneyAndTools = false;
+        }
+        #endregion
+
         public void Dispose()
         {
             work.CompleteAdding();
