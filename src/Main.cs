@@ -37,7 +37,6 @@ namespace Boulder
 
         private readonly GraphicsDeviceManager graphics;
         private ManagedThread contentThread;
-        private bool mainMenuOpened;
 
         public Main()
         {
@@ -75,10 +74,11 @@ namespace Boulder
             if (ContentLoadFinished)
             {
                 Statics.input.Update(gameTime);
-                // The title waits for a pad to be claimed before it offers its menu.
-                if (!mainMenuOpened && Statics.input.PadIndexFound)
+                // The title waits for a pad to be claimed before it offers its menu, and comes
+                // back to it whenever a menu of the title (credits, level choice, quit) closes.
+                Menus shownMenu;
+                if (Statics.input.PadIndexFound && Level.Instance == null && Menus.deferredLoadAndStartLevel == -1 && !Menus.AcceptInput(out shownMenu))
                 {
-                    mainMenuOpened = true;
                     Menus.MainMenu.Enable();
                 }
                 AudioBoulder.Update();
