@@ -49,8 +49,9 @@ namespace Boulder
          if (pressOrRelease == Maximinus.Utils.Input.PressOrRelease.Press)
          {
             // Aiming starts only when a shot is available, so a release always has one to fire;
-            // a refused press flashes the gauge.
-            if (status == Status.None && rateOfFire.CanShoot(true))
+            // a refused press flashes the gauge. A projectile that has just stopped leaves the
+            // tool free, so that frame takes a press too.
+            if ((status == Status.None || status == Status.AfterProjectileStopped) && rateOfFire.CanShoot(true))
                OnLaunch();
          }
          else if (status == Status.Aiming)

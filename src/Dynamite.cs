@@ -17,8 +17,8 @@ namespace Boulder
       /// </summary>
       public static readonly float AnimationTime = 3f;
       /// <summary>
-      /// Cells within 2.9 cells (ExplosionTest's margin) of the stick are hit: a 5x5 square
-      /// minus its corners.
+      /// Cells within 2.9 cells (ExplosionTest's margin) of the stick are hit: the 5x5 square
+      /// around it (its corners are 2.83 away), nothing 3 cells out.
       /// </summary>
       public const float ExplosionRadiusInCells = 3f;
       const float BlowbackPower = 12f;

@@ -138,7 +138,10 @@ namespace Maximinus
 
     public static class MyMath
     {
-        public static double AngleRadFromVectorNorm(Vector2 v) { return Math.Atan2(v.Y, v.X); }
+        /// <summary>
+        /// The angle in 0..2pi, measured from +X toward +Y.
+        /// </summary>
+        public static double AngleRadFromVectorNorm(Vector2 v) { return Utils.AngleRadInTwoPiRange(Math.Atan2(v.Y, v.X)); }
         public static Vector2 VectorNormFromAngleRad(double angle) { return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle)); }
     }
 }
