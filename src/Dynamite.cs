@@ -43,18 +43,10 @@ namespace Boulder
          rateOfFire.Shoot();
 
          anchorCell = Level.Instance.GetCell(Statics.mainChar.PosLevel);
-         Point center = anchorCell.RealPosInLevel;
-         int reach = (int)Math.Ceiling(ExplosionRadiusInCells);
-         cellsInRange.Clear();
-         for (int x = center.X - reach; x <= center.X + reach; x++)
-            for (int y = center.Y - reach; y <= center.Y + reach; y++)
-               if (Level.ExplosionTest(x, y, center, ExplosionRadiusInCells))
-               {
-                  Cell cell = Level.Instance.GetCell(x, y);
-                  // The level pulses these cells while the fuse burns.
-                  cell.IsInRangeOfTntExplosion = true;
-                  cellsInRange.Add(cell);
-               }
+         CellsInExplosion(anchorCell.RealPosInLevel, ExplosionRadiusInCells, cellsInRange);
+         // The level pulses these cells while the fuse burns.
+         foreach (Cell cell in cellsInRange)
+            cell.IsInRangeOfTntExplosion = true;
 
          // Not marked as launched: the burning item is the state, and every press reaches here.
          PersistentEntities.TNT.Start(StickWorldPos);

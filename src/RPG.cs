@@ -165,12 +165,7 @@ namespace Boulder
          // The border cell is shared by every outside position, so the blast is centred on the
          // last cell inside the level that the rocket reached.
          Point center = hitCell != Level.OutOfBorderCell ? hitCell.RealPosInLevel : CameraBoulder.Instance.WorldPosToLevelPos(rocket.Position - projectileVelocity);
-         int reach = (int)Math.Ceiling(ExplosionRadiusInCells);
-         cellsInRange.Clear();
-         for (int x = center.X - reach; x <= center.X + reach; x++)
-            for (int y = center.Y - reach; y <= center.Y + reach; y++)
-               if (Level.ExplosionTest(x, y, center, ExplosionRadiusInCells))
-                  cellsInRange.Add(Level.Instance.GetCell(x, y));
+         CellsInExplosion(center, ExplosionRadiusInCells, cellsInRange);
 
          Level.Instance.ExplosionAt(rocket.Position, ExplosionRadiusInCells, BlowbackPower, cellsInRange, true);
       }

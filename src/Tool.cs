@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Maximinus;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -101,6 +102,20 @@ namespace Boulder
             tool.rateOfFire.Reset();
          }
          PickAxle.Reset();
+      }
+
+      /// <summary>
+      /// Fills cells (cleared first) with the cells that an explosion of this radius centred on
+      /// center reaches, by Level.ExplosionTest's rule.
+      /// </summary>
+      protected static void CellsInExplosion(Point center, float radiusInCells, List<Cell> cells)
+      {
+         int reach = (int)Math.Ceiling(radiusInCells);
+         cells.Clear();
+         for (int x = center.X - reach; x <= center.X + reach; x++)
+            for (int y = center.Y - reach; y <= center.Y + reach; y++)
+               if (Level.ExplosionTest(x, y, center, radiusInCells))
+                  cells.Add(Level.Instance.GetCell(x, y));
       }
       #endregion
 
