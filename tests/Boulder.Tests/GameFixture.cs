@@ -179,6 +179,12 @@ namespace Boulder.Tests
                 Main.fadeToBlackChange.ForceResetWithoutTransition(false);
                 Main.loadBarChange.ForceResetWithoutTransition(false);
                 Menus.deferredLoadAndStartLevel = -1;
+            });
+            // The game starts one load per menu action, behind a black screen: a load begun by an
+            // earlier test (restart, next level, level choice) ends before this one starts.
+            Assert.True(FramesUntil(() => { Thread load = LoadThread(); return load == null || !load.IsAlive; }, 2000), "an earlier load did not end");
+            Do(() =>
+            {
                 Level.LoadData(number);
                 new Level();
             });
@@ -200,6 +206,16 @@ namespace Boulder.Tests
                 try { action(); }
                 finally { foreach (object o in Level.UpdateThread.Locks_LevelInstance) Monitor.Exit(o); }
             });
+        }
+
+        private static readonly System.Reflection.FieldInfo levelLoadThread = typeof(Level).GetField("loadThread", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+        private static readonly System.Reflection.FieldInfo managedThreadThread = typeof(Maximinus.Threading.ManagedThread).GetField("thread", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+        // The thread of the level's latest load, which ends once that load has finished.
+        private static Thread LoadThread()
+        {
+            object managed = levelLoadThread.GetValue(null);
+            return managed == null ? null : (Thread)managedThreadThread.GetValue(managed);
         }
 
         // Keys left down by a failed test would fire their releases into the next one.

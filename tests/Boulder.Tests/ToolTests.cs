@@ -288,13 +288,25 @@ namespace Boulder.Tests
         [Fact]
         public void ExitLocatorShowsTheDistanceToTheNearestZombie()
         {
-            StartWith(Tool.ID.ExitLocator);
+            game.StartLevel(0);
+            // L00's own zombies may have walked by now: they die, and the one measured to rests in
+            // a closed pocket dug at (13, 40), 10 cells above the player at (13, 50) and outside
+            // the start area, which zombies leave. Making a zombie resets the held tool, so the
+            // exit locator is taken after.
+            game.Locked(() =>
+            {
+                foreach (DynamicItem z in DynamicItem.zombieItems) ((ZombieDynItem)z).KillExplosion();
+                foreach (Point p in new[] { new Point(12, 40), new Point(14, 40), new Point(13, 39), new Point(13, 41) })
+                    At(p.X, p.Y).BaseType = BaseType.Soil;
+                Cell pocket = At(13, 40);
+                pocket.BaseType = BaseType.Empty;
+                pocket.ZombieChange(DynamicItem.NewZombie(pocket), true);
+                Tool.ChangeTool(Tool.ID.ExitLocator);
+            });
             game.Tap(Keys.B);
             Assert.True(game.Get(() => T(Tool.ID.ExitLocator).Transition.Shown), "no panel");
             Assert.False(game.Get(() => Statics.UpdateGameplay));
-            // L00's zombies rest at (13, 19) and (26, 27) for their first second: from (13, 50)
-            // the nearer is 26.4 cells away.
-            Assert.Equal(26, game.Get(() => (int)T(Tool.ID.ExitLocator).GetType().GetField("Distance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(T(Tool.ID.ExitLocator))));
+            Assert.Equal(10, game.Get(() => (int)T(Tool.ID.ExitLocator).GetType().GetField("Distance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(T(Tool.ID.ExitLocator))));
         }
 
         [Fact]
