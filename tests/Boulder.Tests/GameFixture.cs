@@ -185,6 +185,8 @@ namespace Boulder.Tests
             Assert.True(FramesUntil(() => { Thread load = LoadThread(); return load == null || !load.IsAlive; }, 2000), "an earlier load did not end");
             Do(() =>
             {
+                // The title may have opened its menu while that load ended.
+                CloseEverything();
                 Level.LoadData(number);
                 new Level();
             });
