@@ -163,8 +163,8 @@ namespace Boulder
                     case Level.DynamicGravity.Up:
                         rtn = new Point(Level.Instance.DataSize.X - 1 - Pos.X, Level.Instance.DataSize.Y - 1 - Pos.Y);
                         break;
-                    default:
-                        rtn = RealPosInLevel;//when level is rotating, be care
+                    default: // ChangeGravity sets only the four above; any other value is unrotated
+                        rtn = Pos;
                         break;
                 }
                 return rtn;

@@ -144,9 +144,8 @@ namespace Boulder
                 case DynamicGravity.Up: return Cells[DataSize.X - 1 - levelPos.X, DataSize.Y - 1 - levelPos.Y];
                 case DynamicGravity.Left: return Cells[DataSize.X - 1 - levelPos.Y, levelPos.X];
                 // The four cases above cover every value that ChangeGravity can set, because it
-                // wraps the enum into Down..Left. A value outside that range would recurse here
-                // with no end.
-                default: return GetCell(levelPos);
+                // wraps the enum into Down..Left. Any other value reads the grid unrotated, as Down.
+                default: return Cells[levelPos.X, levelPos.Y];
             }
         }
 
@@ -166,10 +165,12 @@ namespace Boulder
         public void ChangeGravity(bool sens)
         {
             // Stepping the enum by one turns gravity a quarter turn. The two checks below wrap it
-            // around in both directions, so Left + 1 becomes Down and Down - 1 becomes Left.
-            dynamicGravity += (sens) ? 1 : -1;
-            if (dynamicGravity < 0) { dynamicGravity = DynamicGravity.Left; }
-            else if (dynamicGravity > DynamicGravity.Left) { dynamicGravity = DynamicGravity.Down; }
+            // around in both directions, so Left + 1 becomes Down and Down - 1 becomes Left. The
+            // step is made on a copy, so the update threads never read a value outside Down..Left.
+            DynamicGravity next = dynamicGravity + ((sens) ? 1 : -1);
+            if (next < 0) { next = DynamicGravity.Left; }
+            else if (next > DynamicGravity.Left) { next = DynamicGravity.Down; }
+            dynamicGravity = next;
 
             // The character and the zombies get the size after rotation, because dynamicGravity is
             // already updated at this point. Calling these before the step above would hand them
@@ -279,15 +280,14 @@ namespace Boulder
             public UpdateThread(int id)
             {
                 ID = id;
-                
-                // The affinity is taken from the ID, so workers 0, 1 and 2 request hardware
-                // threads 3, 4 and 5. It applies to whichever thread runs the constructor.
-                int affinityMask = 3 + ID;
-                
-                Thread.CurrentThread.SetProcessorAffinity(new int[]{ affinityMask });
             }
             public void Callback()
             {
+                // The affinity is taken from the ID, so workers 0, 1 and 2 request hardware
+                // threads 3, 4 and 5. It is set here, on the worker that runs this callback.
+                int affinityMask = 3 + ID;
+                
+                Thread.CurrentThread.SetProcessorAffinity(new int[]{ affinityMask });
                 while (true)
                 {
                     if (Level.Instance == null || !Level.Instance.Loaded)

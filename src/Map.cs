@@ -130,6 +130,8 @@ namespace Boulder
         protected override void OnShown()
         {
             // Wakes the compute thread to rebuild the map texture each time the map is opened.
+            // The old texture is not drawn while it is rebuilt.
+            textureReady = false;
             computeEvent.Set();
             discarded = false;
         }

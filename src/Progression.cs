@@ -44,6 +44,7 @@ namespace Boulder
             // A new save is not queued while one is running; the in-memory count still changes.
             if (!saving && !Trial.IsTrial)
             {
+                saving = true;
                 _thread = new ManagedThread();
                 _thread.AddTask(new ThreadTask(SaveCallback));
             }
@@ -55,14 +56,16 @@ namespace Boulder
             {
                 // The value is read when the thread runs, so a later unlock made before it runs is
                 // also written.
-                saving = true;
                 byte[] storageBuffer = new byte[1];
                 storageBuffer[0] = (byte)NumberOfUnlockedLevels;
                 Storage.Save(storageBuffer);
+            }
+            // A failed write goes on to the thread, which reports it; the next unlock saves again.
+            finally
+            {
                 saving = false;
                 _thread.Kill();
             }
-            catch (Exception) { }
         }
         #endregion
     }

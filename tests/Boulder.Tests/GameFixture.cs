@@ -216,7 +216,12 @@ namespace Boulder.Tests
         // The thread of the level's latest load, which ends once that load has finished.
         private static Thread LoadThread()
         {
-            object managed = levelLoadThread.GetValue(null);
+            return ThreadOf(levelLoadThread.GetValue(null));
+        }
+
+        // The system thread under a ManagedThread, or null for none.
+        internal static Thread ThreadOf(object managed)
+        {
             return managed == null ? null : (Thread)managedThreadThread.GetValue(managed);
         }
 

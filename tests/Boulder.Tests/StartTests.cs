@@ -96,5 +96,35 @@ namespace Boulder.Tests
             Assert.Equal(3, Progression.NumberOfUnlockedLevels);
             File.Delete(SaveFile);
         }
+
+        [Fact]
+        public void AFailedSaveEndsItsThreadAndTheNextUnlockIsWritten()
+        {
+            System.Reflection.FieldInfo saveThread = typeof(Progression).GetField("_thread", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            Progression.NumberOfUnlockedLevels = 0;
+            Trial.IsTrial = false;
+            try
+            {
+                // A folder where the save file goes makes the write fail.
+                Directory.CreateDirectory(SaveFile);
+                Progression.Save(1);
+                object first = saveThread.GetValue(null);
+                // An unlock while that save is queued starts no second save.
+                Progression.Save(2);
+                Assert.Same(first, saveThread.GetValue(null));
+                Assert.True(game.FramesUntil(() => !GameFixture.ThreadOf(first).IsAlive, 300), "the failed save's thread lives on");
+                Directory.Delete(SaveFile);
+                Progression.Save(3);
+                Assert.True(game.FramesUntil(() => File.Exists(SaveFile), 300), "no save after a failed one");
+                Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(SaveFile));
+            }
+            finally
+            {
+                Trial.IsTrial = true;
+                if (Directory.Exists(SaveFile)) Directory.Delete(SaveFile);
+                File.Delete(SaveFile);
+                File.Delete(SaveFile + ".tmp");
+            }
+        }
     }
 }
