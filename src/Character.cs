@@ -212,7 +212,7 @@ namespace Boulder
 		public void ResetIntroMiner()
 		{			
 			Reset();
-			position = CameraBoulder.Instance.LevelPosToWorldPos(introResetPos) - Vector2.UnitX * 40f/2f;
+			position = CameraBoulder.Instance.LevelPosToWorldPos(introResetPos) - Vector2.UnitX * Statics.MapCellSize / 2f;
 			UpdateOnPositionChanged();
 			introMinerMineDown = false;
 
@@ -283,7 +283,7 @@ namespace Boulder
 
 		public void Reset(Point resetPos)
 		{
-			position = origin + new Vector2(resetPos.X * 40, resetPos.Y * 40);
+			position = origin + new Vector2(resetPos.X * Statics.MapCellSize, resetPos.Y * Statics.MapCellSize);
 			UpdateOnPositionChanged();
 
 			velocity = Vector2.Zero;
@@ -376,7 +376,7 @@ namespace Boulder
 					if (Level.Instance.GetCell(posInLevel.X, posInLevel.Y - 1).NbLiquids == 0 || Level.Instance.GetCell(posInLevel.X, posInLevel.Y - 2).NbLiquids == 0)
 					{
 						splashAnimPlayer.ReplayAnimation(waterSplash);
-						splashPos = Position - Vector2.UnitY * 40 * 1f / 4f;
+						splashPos = Position - Vector2.UnitY * Statics.MapCellSize / 4f;
 						if (!IsIntroMiner)
 						{
 							AudioBoulder.PlaySFX(AudioBoulder.SFXID.Plouf, this);
@@ -535,8 +535,8 @@ namespace Boulder
 		public void ChangeGravity(bool sens, Point DataSizeWithGravity)
 		{
 			// Calculate NewPos : See "Gravity changes" spreadsheets page.
-			var newPos = sens ? new Vector2((DataSizeWithGravity.X * 40) - Position.Y, Position.X) : new Vector2(Position.Y, (DataSizeWithGravity.Y * 40) - Position.X);
-			PositionChangeTeleport = Vector2.One * 40 / 2 + CameraBoulder.Instance.LevelPosToWorldPos(CameraBoulder.Instance.WorldPosToLevelPos(newPos));
+			var newPos = sens ? new Vector2((DataSizeWithGravity.X * Statics.MapCellSize) - Position.Y, Position.X) : new Vector2(Position.Y, (DataSizeWithGravity.Y * Statics.MapCellSize) - Position.X);
+			PositionChangeTeleport = Vector2.One * Statics.MapCellSize / 2 + CameraBoulder.Instance.LevelPosToWorldPos(CameraBoulder.Instance.WorldPosToLevelPos(newPos));
 		}
 
 		public void KillBloodExplosion()
@@ -605,7 +605,7 @@ namespace Boulder
 
 			// Nothing updates until a pad index is found, and that includes the intro miners and
 			// physics.
-			if (!((Utils.Input)Statics.input).PadIndexFound)
+			if (!Statics.input.PadIndexFound)
 			{
 				return;
 			}
@@ -775,7 +775,7 @@ namespace Boulder
 				{ // Jump impulse
 					if (velocity.Y < 0)
 					{
-						var ratio = (float)(MaximinusGame.CurrentFrame - jumpStartFrame) / 15f;
+						var ratio = (MaximinusGame.CurrentFrame - jumpStartFrame) / 15f;
 
 						if (ratio < 1f)
 						{
@@ -823,8 +823,8 @@ namespace Boulder
 				// CheatOffsetPosition so the sprite slides over instead of jumping.
 				if (!HasFeetOnTheGround && Level.Instance.GetCell(posInLevel.X, posInLevel.Y - 1).CanReceiveNewSolid)
 				{
-					float centerX = CameraBoulder.Instance.LevelPosToWorldPos(posInLevel).X + 20f;
-					centerX += 4f * System.Math.Sign((float)position.X - centerX);
+					float centerX = CameraBoulder.Instance.LevelPosToWorldPos(posInLevel).X + Statics.MapCellSize / 2f;
+					centerX += 4f * System.Math.Sign(position.X - centerX);
 					CheatOffsetPosition = Vector2.UnitX * (position.X - centerX) / 2f;
 					position.X = centerX;
 					velocity.Y -= 1;
@@ -921,9 +921,8 @@ namespace Boulder
 						{
 							// Looks up to 3 cells high. It stops at the first free cell in the
 							// wall column while the character's own column stays free. Heights 1
-							// to 3 use AutoJumpValues[l-1]. If the cell above the landing spot is
-							// blocked... no: if the cell just above is not free, the strongest
-							// value is used.
+							// to 3 use AutoJumpValues[l-1]. If the character's own column is not
+							// free one cell above that height, the strongest value is used.
 							for (int l = 1; !jumped && canJump && l <= 3; ++l)
 							{
 								canJump = Level.Instance.GetCell(posInLevel.X, posInLevel.Y - l).CanReceiveNewSolid;
@@ -1106,8 +1105,7 @@ namespace Boulder
 						++Level.Instance.DeathCount;
 						deathTime = MaximinusGame.CurrentFrame;
 
-						var level = Level.Instance;
-						var cell = level.GetCell(PosLevel);
+						var cell = Level.Instance.GetCell(PosLevel);
 						try
 						{
 							// If we just killed > 2 zombies, the creation of Zombie 3 yields an exception because Zombie 1 is still Trio_ZombiefyingBabyZombie_1
@@ -1293,7 +1291,7 @@ namespace Boulder
 				if (Intro.fallFinished && !Intro.AllFinished)
 				{
 					float pickaxeRatio = Timer.Ratio(gameTime, Intro.pickaxeStartTime, 3d);                  
-					MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, new Vector2(Draw2D.ScreenSize.X / 2, MathHelper.Lerp(-400 * 1f, Draw2D.ScreenSize.Y + 100 * 1f, pickaxeRatio)), Tool.PickAxle.iconRect, Color.White, pickaxeRatio * MathHelper.TwoPi * -5f, Utils.PointToVec2(Shop.IconSize) * 0.5f, 1f, SpriteEffects.None, 0f);
+					MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, new Vector2(Draw2D.ScreenSize.X / 2, MathHelper.Lerp(-400, Draw2D.ScreenSize.Y + 100, pickaxeRatio)), Tool.PickAxle.iconRect, Color.White, pickaxeRatio * MathHelper.TwoPi * -5f, Utils.PointToVec2(Shop.IconSize) * 0.5f, 1f, SpriteEffects.None, 0f);
 					if (pickaxeRatio >= 1f)
 					{
 						AudioBoulder.PlaySFX(AudioBoulder.SFXID.Plouf, this);
@@ -1475,7 +1473,7 @@ namespace Boulder
 		private void DrawBloodAnimZombiefied(GameTime gameTime, Vector2 displayPos)
 		{
 			// The blood is drawn 30 px up and flipped to match the direction of zombification.
-			bloodAnimPlayer.Draw(gameTime, Draw2D.SpriteBatch, displayPos - Vector2.UnitY * 40 * 3 / 4, zombieficationSens ? SpriteEffects.None : SpriteEffects.FlipVertically, 0f);
+			bloodAnimPlayer.Draw(gameTime, Draw2D.SpriteBatch, displayPos - Vector2.UnitY * Statics.MapCellSize * 3 / 4, zombieficationSens ? SpriteEffects.None : SpriteEffects.FlipVertically, 0f);
 		}
 	}
 
