@@ -288,19 +288,19 @@ namespace Boulder {
             
             #region Choose level
             List<Item> chooseLevelItems = new List<Item> {Item.NewSeparator("LEVEL CHOICE", true)};
-            for (int displayNum=0; displayNum<Level.NbLevels; displayNum++) {
+            for (int row=0; row<Level.NbLevels; row++) {
                 // Levels are listed in reverse, highest number first, so the last item is level 0.
                 // MainPlay relies on this when it selects Items.Count - 1 to start level 0
                 // directly.
-                int num = Level.NbLevels - 1 - displayNum;
-                int levelNum = Level.DisplayNumber(num);
+                int levelNumber = Level.NbLevels - 1 - row;
+                int displayNumber = Level.DisplayNumber(levelNumber);
                 
                 // The action code of a level item is the level number itself cast to ActionCode,
                 // not a named code, so Buttons.A on ChooseLevel reads it back with
                 // (int)SelectedAction. These values overlap the named codes, which is why
                 // ChooseLevel is handled before the switch on SelectedAction.
-                chooseLevelItems.Add(new Item((ActionCode)num,
-                                              "     LEVEL " + (levelNum == 0 ? "   " : "") + levelNum,
+                chooseLevelItems.Add(new Item((ActionCode)levelNumber,
+                                              "     LEVEL " + (displayNumber == 0 ? "   " : "") + displayNumber,
                                               true, false));
             }
             ChooseLevel = new Menus(Menus.ID.ChooseLevel, chooseLevelItems);
@@ -622,7 +622,7 @@ namespace Boulder {
                             // Layer 1 brightens from grey 150 towards white as the sliding
                             // background centre gets within 90 px of x = 999. The distance is
                             // squared to ease the change.
-                            tint = Utils.LerpColor(new Color(Vector3.One * 150 / 255), Color.White, (float)Math.Pow(Utils.clampRatio(Math.Abs(titleScreenAnimBG_Transformed.Center.X - 999) * 1f / 90f),2));
+                            tint = Utils.LerpColor(new Color(Vector3.One * 150 / 255), Color.White, (float)Math.Pow(Utils.clampRatio(Math.Abs(titleScreenAnimBG_Transformed.Center.X - 999) / 90f),2));
                         }
                     }
                     
@@ -778,23 +778,23 @@ namespace Boulder {
                         // Obtention de l'ordonnée du premier Item
                         float elemPosY = menu.backgroundBox.Offset.Y - GapY * (menu.Items.Count * 0.5f - 0.5f);
                         
-                        foreach (Item str in menu.Items) {
-                            str.Box.Shown = str.Selectable && menu.Transition.Shown;
-                            str.Box.Offset = new Vector2(
-                                menu.backgroundBox.Offset.X - menu.backgroundBox.InsideSize.X / 2 + str.Box.InsideSize.X * 5 / 2,
+                        foreach (Item item in menu.Items) {
+                            item.Box.Shown = item.Selectable && menu.Transition.Shown;
+                            item.Box.Offset = new Vector2(
+                                menu.backgroundBox.Offset.X - menu.backgroundBox.InsideSize.X / 2 + item.Box.InsideSize.X * 5 / 2,
                                 elemPosY
                             );
-                            str.Box.Draw(MaximinusGame.gameTime);
+                            item.Box.Draw(MaximinusGame.gameTime);
                             
                             // On the level choice, every non-pulsing item is a level row. An
                             // unselectable level row draws LOCKED in grey instead of its name.
-                            bool isMenuChooseLevelAndUnselectable = menu.Id == Menus.ID.ChooseLevel && !str.PulseLabel;
+                            bool isLevelRow = menu.Id == Menus.ID.ChooseLevel && !item.PulseLabel;
                             MaximinusGame.Draw2D.DrawStringWithSelectEffect(
-                                isMenuChooseLevelAndUnselectable && !str.Selectable ? Locked : str.Name,
-                                new Vector2(str.Box.Offset.X + str.Box.InsideSize.X * 3 / 2 * ((!str.Selectable && !isMenuChooseLevelAndUnselectable) ? 0 : 1),
+                                isLevelRow && !item.Selectable ? Locked : item.Name,
+                                new Vector2(item.Box.Offset.X + item.Box.InsideSize.X * 3 / 2 * ((!item.Selectable && !isLevelRow) ? 0 : 1),
                                             elemPosY - FontSizeYOver2),
                                 Color.Black * menu.Transition.Transition,
-                                str.PulseLabel ? Utils.LerpColor(Color.White, Color.Red, 1 - MaximinusGame.PulsingRatioSmooth(MaximinusGame.gameTime, 1)) * menu.Transition.Transition : (isMenuChooseLevelAndUnselectable && !str.Selectable ? new Color(116,116,116) : Color.White) * menu.Transition.Transition,
+                                item.PulseLabel ? Utils.LerpColor(Color.White, Color.Red, 1 - MaximinusGame.PulsingRatioSmooth(MaximinusGame.gameTime, 1)) * menu.Transition.Transition : (isLevelRow && !item.Selectable ? new Color(116,116,116) : Color.White) * menu.Transition.Transition,
                                 1f, 1f);
                             elemPosY += GapY;
                         }
@@ -838,7 +838,7 @@ namespace Boulder {
                             animRatio *= 5f;
                             animRatio += 0.5f;
                             animRatio = Utils.clampRatio(animRatio);
-                            Rectangle sourceRect = new Rectangle(screenCreditsFooter.X, screenCreditsFooter.Y + (int)(screenCreditsFooter.Height * 1f / 2f * animRatio),
+                            Rectangle sourceRect = new Rectangle(screenCreditsFooter.X, screenCreditsFooter.Y + (int)(screenCreditsFooter.Height / 2f * animRatio),
                                                                  screenCreditsFooter.Width, screenCreditsFooter.Height / 2);
                         
                             MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, posFooter + new Vector2(-2, -2),
