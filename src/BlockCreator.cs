@@ -93,14 +93,14 @@ namespace Boulder
             {
                Point levelPos = new Point(mainCharPos.X + offset.X, mainCharPos.Y + offset.Y);
                Cell current = Level.Instance.GetCell(levelPos);
-               Vector2 realPos = CameraBoulder.Instance.LevelPosToScreenPos(levelPos);
+               Vector2 screenPos = CameraBoulder.Instance.LevelPosToScreenPos(levelPos);
                if(current != Level.OutOfBorderCell)
                {
                   Color color = Color.White * Transition.Transition;
                   if(!CanCreate(current))
                      color = Color.Red * Transition.Transition;
 
-                  MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, realPos, Level.whiteMarker,
+                  MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, screenPos, Level.whiteMarker,
                                                                 color * 0.6f);
 
                   double offsetRad = Maximinus.MyMath.AngleRadFromVectorNorm(Vector2.Normalize(new Vector2(offset.X, offset.Y)));
@@ -143,7 +143,7 @@ namespace Boulder
          // 40-unit cell) is more than 80 units from the shop door, can become a block.
          return c.BaseType == BoulderDataTypes.BaseType.Null &&
                 c.SolidIndex == -1 &&
-                Vector2.Distance(SpecialItem.DoorShopPos, (CameraBoulder.Instance.LevelPosToWorldPos(c.RealPosInLevel) + Vector2.One * 40f / 2f)) > 80f;
+                Vector2.Distance(SpecialItem.DoorShopPos, (CameraBoulder.Instance.LevelPosToWorldPos(c.RealPosInLevel) + Vector2.One * Statics.MapCellSize / 2f)) > 80f;
       }
    }
 }

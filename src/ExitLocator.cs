@@ -133,14 +133,14 @@ namespace Boulder
 
             MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, MaximinusGame.Draw2D.ScreenSize / 2 + Offset,
                background, Color.White, 0f,
-               new Vector2((float)(background.Width / 2), (float)(background.Height / 2)),
+               new Vector2(background.Width / 2, background.Height / 2),
                scale, SpriteEffects.None, 0f);
 
             Vector2 pos = MaximinusGame.Draw2D.ScreenSize / 2 + Offset + OffsetAnim;
 
             MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, pos - (Main.V2Zombies ? Vector2.UnitY * 6 : Vector2.Zero),
                label, Color.White * 0.95f, 0f,
-               new Vector2((float)(label.Width / 2), (float)(label.Height / 2)),
+               new Vector2(label.Width / 2, label.Height / 2),
                scale, SpriteEffects.None, 0f);
 
             pos += Vector2.UnitY * 20;
@@ -182,7 +182,7 @@ namespace Boulder
       {
          // Slides the panel vertically with the transition: at 0 it sits 1.5 background heights
          // below centre offset, at 1 it is 1.5 heights above.
-         get { return Vector2.UnitY * (MaximinusGame.Draw2D.ScreenSize.Y / 2 + 3f * MathHelper.Lerp(background.Height / 2, -background.Height / 2, Transition.Transition)); }
+         get { return Vector2.UnitY * (MaximinusGame.Draw2D.ScreenSize.Y / 2 + scale * MathHelper.Lerp(background.Height / 2, -background.Height / 2, Transition.Transition)); }
       }
 
       public override void Activate(Maximinus.Utils.Input.PressOrRelease pressOrRelease)

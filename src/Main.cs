@@ -76,8 +76,7 @@ namespace Boulder
                 Statics.input.Update(gameTime);
                 // The title waits for a pad to be claimed before it offers its menu, and comes
                 // back to it whenever a menu of the title (credits, level choice, quit) closes.
-                Menus shownMenu;
-                if (Statics.input.PadIndexFound && Level.Instance == null && Menus.deferredLoadAndStartLevel == -1 && !Menus.AcceptInput(out shownMenu))
+                if (Statics.input.PadIndexFound && Level.Instance == null && Menus.deferredLoadAndStartLevel == -1 && !Menus.AcceptInput(out _))
                 {
                     Menus.MainMenu.Enable();
                 }

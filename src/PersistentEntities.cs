@@ -44,15 +44,15 @@ namespace Boulder
          public bool Alive;
          public Timer IgnitedTimer;
          public readonly int toolID;
-         readonly float timer;
+         readonly float duration;
 
-         public Item(Tool.ID toolID, float timer)
+         public Item(Tool.ID toolID, float duration)
          {
             Position = Vector2.Zero;
             Alive = false;
             IgnitedTimer = new Timer(true);
 
-            this.timer = timer;
+            this.duration = duration;
             this.toolID = (int)toolID;
          }
 
@@ -60,7 +60,7 @@ namespace Boulder
          {
             Position = newPos;
             Alive = true;
-            IgnitedTimer.Reset(MaximinusGame.gameTime, timer);
+            IgnitedTimer.Reset(MaximinusGame.gameTime, duration);
          }
 
          public void End()
@@ -130,7 +130,7 @@ namespace Boulder
          if(!drawAboveChar)
          {
             PullForce = Vector2.Zero;
-            AudioBoulder.SFXloopStatuses[1] = TNT.Alive;
+            AudioBoulder.SFXloopStatuses[(int)AudioBoulder.SFXLOOPID.Fuse] = TNT.Alive;
          }
 
          if(!drawAboveChar)
@@ -184,7 +184,7 @@ namespace Boulder
                if(Statics.mainChar.Alive)
                {
                   Cell elevatorCell = null;
-                  float distance = -1;
+                  float nearestDistance = -1;
                   // Finds the elevator cell nearest the player, by world distance to its centre,
                   // within a 5x5 area.
                   for(int x = -2; x <= 2; x++)
@@ -194,11 +194,11 @@ namespace Boulder
                         Cell c = Level.Instance.GetCell(Statics.mainChar.PosLevel.X + x, Statics.mainChar.PosLevel.Y + y);
                         if(c.BaseType == BoulderDataTypes.BaseType.Elevator)
                         {
-                           float distance2 = Vector2.Distance(Statics.mainChar.Position, CameraBoulder.Instance.LevelPosToWorldPos(c.RealPosInLevel) + Vector2.One * 40 / 2);
-                           if(distance == -1 || distance2 < distance)
+                           float cellDistance = Vector2.Distance(Statics.mainChar.Position, CameraBoulder.Instance.LevelPosToWorldPos(c.RealPosInLevel) + Vector2.One * Statics.MapCellSize / 2);
+                           if(nearestDistance == -1 || cellDistance < nearestDistance)
                            {
                               elevatorCell = c;
-                              distance = distance2;
+                              nearestDistance = cellDistance;
                            }
                         }
                      }
@@ -206,9 +206,9 @@ namespace Boulder
 
                   if(elevatorCell != null)
                   {
-                     bool phase = Utils.RandomBool;
+                     bool searchDir = Utils.RandomBool;
                      bool ended = false;
-                     Cell startEnd = null;
+                     Cell shorterWayEnd = null;
                      int length = -1;
 
                      // Walks the track both ways from the nearest cell, starting with a random
@@ -216,36 +216,36 @@ namespace Boulder
                      // once; otherwise the shorter way's last cell is kept.
                      for(int i = 0; !ended && i <= 1; i++)
                      {
-                        int pLength = 0;
-                        Cell previousCell2 = elevatorCell;
-                        Cell previousCell1 = elevatorCell.ElevatorCell(phase);
-                        while(!ended && previousCell1 != null)
+                        int wayLength = 0;
+                        Cell lastCellInReach = elevatorCell;
+                        Cell nextCell = elevatorCell.ElevatorCell(searchDir);
+                        while(!ended && nextCell != null)
                         {
-                           ended = Math.Abs(elevatorCell.RealPosInLevel.X - previousCell1.RealPosInLevel.X) > Elevator.indicatorCellsCount.X - 1 ||
-                              Math.Abs(elevatorCell.RealPosInLevel.Y - previousCell1.RealPosInLevel.Y) > Elevator.indicatorCellsCount.Y - 1;
+                           ended = Math.Abs(elevatorCell.RealPosInLevel.X - nextCell.RealPosInLevel.X) > Elevator.indicatorCellsCount.X - 1 ||
+                              Math.Abs(elevatorCell.RealPosInLevel.Y - nextCell.RealPosInLevel.Y) > Elevator.indicatorCellsCount.Y - 1;
                            if(!ended)
                            {
-                              previousCell2 = previousCell1;
-                              previousCell1 = previousCell1.ElevatorCell(phase);
+                              lastCellInReach = nextCell;
+                              nextCell = nextCell.ElevatorCell(searchDir);
                            }
                            else
-                              elevatorCell = previousCell1;
-                           pLength++;
+                              elevatorCell = nextCell;
+                           wayLength++;
                         }
 
                         if(!ended)
                         {
-                           if(length == -1 || pLength < length)
+                           if(length == -1 || wayLength < length)
                            {
-                              length = pLength;
-                              startEnd = previousCell2;
+                              length = wayLength;
+                              shorterWayEnd = lastCellInReach;
                            }
 
-                           phase = !phase;
+                           searchDir = !searchDir;
                         }
                      }
 
-                     Cell spawnCell = ended ? elevatorCell : startEnd;
+                     Cell spawnCell = ended ? elevatorCell : shorterWayEnd;
 
                      // The cabin must sit on a cell with both links, so an end cell is swapped for
                      // its neighbour; a track too short for that spawns no cabin.
@@ -261,7 +261,7 @@ namespace Boulder
 
                      if(spawnCell != null)
                      {
-                        Vector2 initialSpawn = CameraBoulder.Instance.LevelPosToWorldPos(spawnCell.RealPosInLevel) + Vector2.One * 40 / 2;
+                        Vector2 initialSpawn = CameraBoulder.Instance.LevelPosToWorldPos(spawnCell.RealPosInLevel) + Vector2.One * Statics.MapCellSize / 2;
                         ElevatorCabin.Start(initialSpawn);
                      }
                   }
@@ -285,9 +285,7 @@ namespace Boulder
                MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture,
                         CameraBoulder.Instance.WorldToScreenPos(ElevatorCabin.Position),
                         ElevatorCabinTex, colortint * (float)ElevatorCabin.IgnitedTimer.ElapsedRatio(MaximinusGame.gameTime), 0f,
-                        new Vector2((float)(ElevatorCabinTex.Width / 2), (float)(ElevatorCabinTex.Height / 2)), 1f, SpriteEffects.None, 0f);
-
-               int cf = MaximinusGame.CurrentFrame;
+                        new Vector2(ElevatorCabinTex.Width / 2, ElevatorCabinTex.Height / 2), 1f, SpriteEffects.None, 0f);
 
                bool found = false;
                for(int x = -2; !found && x <= 2; x++)
@@ -321,7 +319,7 @@ namespace Boulder
                         // column means vertical.
                         bool vertical = currentCabinCell.RealPosInLevel.X == destinationCell.RealPosInLevel.X;
 
-                        bool posPhase = vertical ? Statics.mainChar.Position.Y > ElevatorCabin.Position.Y :
+                        bool charOnPositiveSide = vertical ? Statics.mainChar.Position.Y > ElevatorCabin.Position.Y :
                            Statics.mainChar.Position.X > ElevatorCabin.Position.X;
 
                         Vector2 distanceToChar = Statics.mainChar.Position - ElevatorCabin.Position;
@@ -331,7 +329,7 @@ namespace Boulder
                         {
                            // The cabin catches the player within 15 units, only if more than 30
                            // frames have passed since the last drop.
-                           if(cf - DroppedFromElevatorAt > 30 && distanceToChar.Length() < 15f)
+                           if(MaximinusGame.CurrentFrame - DroppedFromElevatorAt > 30 && distanceToChar.Length() < 15f)
                            {
                               AudioBoulder.PlaySFX(AudioBoulder.SFXID.Menu, Statics.mainChar);
                               ElevatorHasCatchedCharacter = true;
@@ -340,7 +338,7 @@ namespace Boulder
                            // Before a catch, the cabin moves toward the player at up to 5 units a
                            // frame, slowed linearly once within 50 units.
                            ElevatorCabin.Position += (vertical ? Vector2.UnitY : Vector2.UnitX)
-                              * 1f * (posPhase ? 1 : -1) * 5 * (float)Utils.clampRatio((float)(vertical ? Math.Abs(distanceToChar.Y) : Math.Abs(distanceToChar.X)) / 50f);
+                              * (charOnPositiveSide ? 1 : -1) * 5 * Utils.clampRatio((vertical ? Math.Abs(distanceToChar.Y) : Math.Abs(distanceToChar.X)) / 50f);
                         }
                         else
                             ElevatorCabin.Position += (vertical ? Vector2.UnitY * Statics.mainChar.WantedDirection.Y * -1 : Vector2.UnitX * Statics.mainChar.WantedDirection.X) * 10;

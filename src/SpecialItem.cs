@@ -29,7 +29,7 @@ namespace Boulder
         private ObjDrawUpdateWithTransition Transition;
         private Vector2 offset;
         private SpecialItem[] subItems;
-        private bool condition1;
+        private bool wasInTrigger;
 
         private static Rectangle rectDoorL, rectDoorLL, rectDoorRR, rectDoorR, rectDoorOutside, rectBulle;
         private static Animation2DPlayer exitAnim, phoneAnim;
@@ -59,7 +59,7 @@ namespace Boulder
             ExitAnim = new SpecialItem(ID.Exit, new Rectangle(0, 0, exitAnim.Animation.Layers[0].Tex.Width, exitAnim.Animation.Layers[0].Tex.Height), Vector2.Zero, false, true);
             phoneAnim.PlayAnimation(new Animation2D(MaximinusGame.ContentManager.Load<MaximinusDataTypes.TextureLayered>(Statics.Paths.Sprites + "phone").Layers, 0.0664f, true));
             // The phone sits at cell (36.5, 18.5) on a 40-pixel grid, so at world (1460, 740).
-            PhoneAnim = new SpecialItem(ID.Phone, phoneAnim, new Vector2(36.5f, 18.5f) * 40, false, true);
+            PhoneAnim = new SpecialItem(ID.Phone, phoneAnim, new Vector2(36.5f, 18.5f) * Statics.MapCellSize, false, true);
             // Must be loaded before any draw: the phone dialog bubble reads it every frame.
             rectBulle = Textures.Sheet.SourceRectangle("bulle");
         }
@@ -126,7 +126,7 @@ namespace Boulder
                     };
                     // Start false so a player already standing in the doorway on the first update
                     // still counts as entering.
-                    this.condition1 = false;
+                    this.wasInTrigger = false;
                     break;
             }
         }
@@ -192,7 +192,7 @@ namespace Boulder
                             Vector2 pos = screenPos;
                             if (Intro.PhoneDialogStatus == 0)
                             {
-                                pos.X -= (int)(rectBulle.Width * 2);
+                                pos.X -= rectBulle.Width * 2;
                                 pos.Y -= 35;
                             }
                             else pos.X = (int)(CameraBoulder.Instance.WorldToScreenPos(Statics.mainChar.Position).X + rectBulle.Width * 2);
@@ -207,7 +207,7 @@ namespace Boulder
                 if (sublayer == -1)
                     this.anim.Draw(MaximinusGame.gameTime, MaximinusGame.Draw2D.SpriteBatch, screenPos, opacity, 0f, SpriteEffects.None, 0f, Color.White);
                 else
-                    MaximinusGame.Draw2D.SpriteBatch.Draw(this.anim.Animation.Layers[sublayer].Tex, screenPos, null, Color.White, 0f, new Vector2((float)(this.anim.Animation.Layers[sublayer].Tex.Width / 2), (float)(this.anim.Animation.Layers[sublayer].Tex.Height / 2)), 1f, SpriteEffects.None, 0f);
+                    MaximinusGame.Draw2D.SpriteBatch.Draw(this.anim.Animation.Layers[sublayer].Tex, screenPos, null, Color.White, 0f, new Vector2(this.anim.Animation.Layers[sublayer].Tex.Width / 2, this.anim.Animation.Layers[sublayer].Tex.Height / 2), 1f, SpriteEffects.None, 0f);
             }
             else
                 MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, screenPos, srcRect, Color.White);
@@ -221,23 +221,23 @@ namespace Boulder
                 this.Transition.Shown = Statics.mainChar.Alive && Vector2.Distance(Statics.mainChar.Position, this.WorldPosCenter) < 200;
                 // Squaring the transition makes the panels start slowly and speed up; at 0.5 the
                 // outer panels are 8 pixels apart from the centre.
-                Vector2 vector = Vector2.UnitX * (float)Math.Pow(this.Transition.Transition, 2.0);
+                Vector2 panelShift = Vector2.UnitX * (float)Math.Pow(this.Transition.Transition, 2.0);
                 // Inner panels move 16 pixels and outer ones 32, left pair left and right pair
                 // right.
-                this.subItems[0].offset = vector * -16f;
-                this.subItems[1].offset = vector * -32f;
-                this.subItems[2].offset = vector * 16f;
-                this.subItems[3].offset = vector * 32f;
+                this.subItems[0].offset = panelShift * -16f;
+                this.subItems[1].offset = panelShift * -32f;
+                this.subItems[2].offset = panelShift * 16f;
+                this.subItems[3].offset = panelShift * 32f;
                 // The door sound plays only when the open state changes, not every frame.
                 if (prevShown != this.Transition.Shown)
                     AudioBoulder.PlaySFX(AudioBoulder.SFXID.DoorChange, Statics.mainChar);
                 // The trigger point sits 16 pixels (40 * 0.4) below the door centre and is a 20 by
                 // 60 box around it.
-                Vector2 gap = Statics.mainChar.Position - (this.WorldPosCenter + Vector2.UnitY * 40 * 0.4f);
-                bool condition = Statics.mainChar.Alive && Math.Abs(gap.X) < 10 && Math.Abs(gap.Y) < 30;
-                // Acts only on the frame the player enters the box; condition1 keeps staying
+                Vector2 gap = Statics.mainChar.Position - (this.WorldPosCenter + Vector2.UnitY * Statics.MapCellSize * 0.4f);
+                bool isInTrigger = Statics.mainChar.Alive && Math.Abs(gap.X) < 10 && Math.Abs(gap.Y) < 30;
+                // Acts only on the frame the player enters the box; wasInTrigger keeps staying
                 // inside from firing again.
-                if (!this.condition1 && condition)
+                if (!this.wasInTrigger && isInTrigger)
                     if (Id == ID.DoorStart)
                         Shop.Instance.Enable(Shop.Mode.Shop);
                     // With zombies, the exit stays shut while any of them lives, and says so.
@@ -255,7 +255,7 @@ namespace Boulder
                         else Menus.EndLevel.Enable();
                         AudioBoulder.PlaySFX(AudioBoulder.SFXID.ExitReached, Statics.mainChar);
                     }
-                this.condition1 = condition;
+                this.wasInTrigger = isInTrigger;
             }
         }
 
@@ -266,21 +266,21 @@ namespace Boulder
             {
                 // The door is placed at the start cell plus a cell offset from StartShopPos, moved
                 // half a cell back and nudged 4 left and 6 up.
-                Vector2 pos = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.StartCell.RealPosInLevel) + Vector2.One * 40 * (Utils.PointToVec2(StartShopPos.OffsetDoor) +
+                Vector2 doorStartPos = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.StartCell.RealPosInLevel) + Vector2.One * Statics.MapCellSize * (Utils.PointToVec2(StartShopPos.OffsetDoor) +
                     new Vector2(-0.5f, -0.5f)) - Vector2.UnitX * 4 - Vector2.UnitY * 6;
-                DoorStartOutline.Position = pos;
-                DoorStartAnim.Position = pos;
+                DoorStartOutline.Position = doorStartPos;
+                DoorStartAnim.Position = doorStartPos;
                 DoorShopPos = DoorStartAnim.WorldPosCenter;
             }
-            Vector2 pos2 = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.EndCell.RealPosInLevel);
+            Vector2 endCellPos = CameraBoulder.Instance.LevelPosToWorldPos(Level.Instance.EndCell.RealPosInLevel);
             // The exit animation is centred on the end cell and lifted two and a half cells (100
             // pixels).
-            ExitAnim.Position = pos2 - new Vector2(exitAnim.Animation.Layers[0].Tex.Width / 2, exitAnim.Animation.Layers[0].Tex.Height / 2) - Vector2.UnitY * 40 * 2.5f;
+            ExitAnim.Position = endCellPos - new Vector2(exitAnim.Animation.Layers[0].Tex.Width / 2, exitAnim.Animation.Layers[0].Tex.Height / 2) - Vector2.UnitY * Statics.MapCellSize * 2.5f;
             // The exit door is 15 below and 43 left of the end cell.
-            Vector2 pos3 = pos2 + Vector2.UnitY * 15 + Vector2.UnitX * -43;
-            DoorExitOutline.Position = pos3;
-            DoorExitAnim.Position = pos3;
-            // Sound.Update reads this to mute music near the exit.
+            Vector2 doorExitPos = endCellPos + Vector2.UnitY * 15 + Vector2.UnitX * -43;
+            DoorExitOutline.Position = doorExitPos;
+            DoorExitAnim.Position = doorExitPos;
+            // AudioBoulder.Update reads this to mute music near the exit.
             DoorEndPos = DoorExitAnim.WorldPosCenter;
         }
     }
