@@ -276,28 +276,21 @@ namespace Boulder
             }
             if (NbLiquids > 0)
             {
-                int[,] li = LiquidIndexes;
-                int uX = li.GetUpperBound(0);
-                int uY = li.GetUpperBound(1);
-                for (int cX = li.GetLowerBound(0); cX <= uX; cX++)
+                foreach (int liquidIndex in LiquidIndexes)
                 {
-                    for (int cY = li.GetLowerBound(1); cY <= uY; cY++)
+                    if (liquidIndex != -1)
                     {
-                        index = li[cX, cY];
-                        if (index != -1)
-                        {
-                            DynamicItem.items[index].Update();
-                        }
+                        DynamicItem.items[liquidIndex].Update();
                     }
                 }
             }
         }
 
         /// <summary>
-        /// Resets the cell to the base type of cellInfo, or to empty when it is null, clearing
+        /// Resets the cell to the base type of template, or to empty when it is null, clearing
         /// solid, liquids and zombie.
         /// </summary>
-        public void ResetStartPosCell(Cell cellInfo)
+        public void ResetStartPosCell(Cell template)
         {
             // An elevator first unlinks its neighbours' back-references to this cell so that no
             // neighbour points to a cell that is no longer an elevator.
@@ -309,7 +302,7 @@ namespace Boulder
                 if (ElevatorCellPrevious != null && ElevatorCellPrevious.ElevatorCellNext == this)
                     ElevatorCellPrevious.ElevatorCellNext = null;
             }
-            BaseType = cellInfo == null ? BoulderDataTypes.BaseType.Empty : cellInfo.BaseType;
+            BaseType = template == null ? BoulderDataTypes.BaseType.Empty : template.BaseType;
             SolidIndex = -1;
             for (int X = 0; X < 2; X++)
             {

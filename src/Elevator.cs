@@ -32,7 +32,7 @@ namespace Boulder
       {
          // The track length is half the screen in 40-unit cells on each axis; the cabin logic
          // reuses these limits.
-         indicatorCellsCount = new Point((int)(MaximinusGame.Draw2D.ScreenSize.X / 2f / 40f), (int)(MaximinusGame.Draw2D.ScreenSize.Y / 2f / 40f));
+         indicatorCellsCount = new Point((int)(MaximinusGame.Draw2D.ScreenSize.X / 2f / Statics.MapCellSize), (int)(MaximinusGame.Draw2D.ScreenSize.Y / 2f / Statics.MapCellSize));
          SelectedCell = null;
       }
 
@@ -96,7 +96,7 @@ namespace Boulder
             for(int i = 0; i < ((direction == Direction.Left || direction == Direction.Right)? indicatorCellsCount.X: indicatorCellsCount.Y) -1; i++)
             {
                MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, drawPos, Level.whiteMarker, Color.White * Transition.Transition * 0.6f);
-               drawPos += 40 * Directions[(int)direction];
+               drawPos += Statics.MapCellSize * Directions[(int)direction];
             }
          }
       }

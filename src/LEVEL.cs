@@ -285,9 +285,7 @@ namespace Boulder
             {
                 // The affinity is taken from the ID, so workers 0, 1 and 2 request hardware
                 // threads 3, 4 and 5. It is set here, on the worker that runs this callback.
-                int affinityMask = 3 + ID;
-                
-                Thread.CurrentThread.SetProcessorAffinity(new int[]{ affinityMask });
+                Thread.CurrentThread.SetProcessorAffinity(new int[]{ 3 + ID });
                 while (true)
                 {
                     if (Level.Instance == null || !Level.Instance.Loaded)
@@ -558,7 +556,7 @@ namespace Boulder
             {
                 MaximinusGame.Draw2D.SpriteBatch.Draw(
                     Textures.Sheet.Texture,
-                    CameraBoulder.Instance.LevelPosToScreenPos(Statics.mainChar.CellSelected) + Vector2.One * 40 / 2f,
+                    CameraBoulder.Instance.LevelPosToScreenPos(Statics.mainChar.CellSelected) + Vector2.One * Statics.MapCellSize / 2f,
                     Textures.Sheet.SourceRectangle(cellSelectedIndex),
                     Color.White,
                     0,
@@ -579,7 +577,7 @@ namespace Boulder
             limitBRpos.Y += 1;
 
             float pulse = Utils.PulsingRatio(PersistentEntities.TNT.IgnitedTimer, 2.35f);
-            float RPG = Boulder.RPG.LastExplosionRatio;
+            float rpgExplosionRatio = RPG.LastExplosionRatio;
 
             // Zombies found while drawing cells are collected and drawn later by Draw_Zombies, so
             // they appear above every cell, not only the cells drawn before them.
@@ -611,21 +609,21 @@ namespace Boulder
                         }
                         #endregion
                         
-                        float value = 0;
+                        float markerRatio = 0;
                         {
-                            if (cell.IsInRangeOfTntExplosion) { value = pulse; }
-                            else if (cell.IsInRangeOfRPGExplosion) { if (RPG < 1) { value = RPG; } else { cell.IsInRangeOfRPGExplosion = false; } }
+                            if (cell.IsInRangeOfTntExplosion) { markerRatio = pulse; }
+                            else if (cell.IsInRangeOfRPGExplosion) { if (rpgExplosionRatio < 1) { markerRatio = rpgExplosionRatio; } else { cell.IsInRangeOfRPGExplosion = false; } }
                         }
 
                         // Cells in TNT range always get the marker, even at pulse 0. In that case
                         // the alpha is Lerp(0.2, 0.6, 0) = 0.2.
-                        if (cell.IsInRangeOfTntExplosion || value > 0)
+                        if (cell.IsInRangeOfTntExplosion || markerRatio > 0)
                         {
                             MaximinusGame.Draw2D.SpriteBatch.Draw(
                                 Textures.Sheet.Texture,
                                 CameraBoulder.Instance.LevelPosToScreenPos(new Point(i, j)),
                                 whiteMarker,
-                                Color.White * MathHelper.Lerp(0.2f, 0.6f, value),
+                                Color.White * MathHelper.Lerp(0.2f, 0.6f, markerRatio),
                                 0,
                                 Vector2.Zero,
                                 1,
@@ -803,7 +801,7 @@ namespace Boulder
             float lengthFromPCtoExplosion = Vector2.Distance(Statics.mainChar.Position, explosionPosition);
             // The distance is turned into a ratio of the blast radius in pixels, at 40 px per
             // cell. Below 1 the character is inside the blast and is killed below.
-            float normalizedRatioPCtoExplosion = lengthFromPCtoExplosion / ((ExplosionRadiusInCells - 0.1f) * 40f);
+            float normalizedRatioPCtoExplosion = lengthFromPCtoExplosion / ((ExplosionRadiusInCells - 0.1f) * Statics.MapCellSize);
 
             float blowbackPowerComputed = 1;
             if (normalizedRatioPCtoExplosion > 1)

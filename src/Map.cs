@@ -68,7 +68,7 @@ namespace Boulder
         private Texture2D textureTrans;
         private Rectangle texSrcRect;
         private Microsoft.Xna.Framework.Point focus;
-        private Microsoft.Xna.Framework.Point myPos;
+        private Microsoft.Xna.Framework.Point playerPos;
         private Microsoft.Xna.Framework.Point transitionStart, transitionEnd;
         private int zoomWidth, zoomWidthMaximum;
         private Timer focusOnPlayerTimer;
@@ -195,7 +195,7 @@ namespace Boulder
                             c.BaseType == BoulderDataTypes.BaseType.Soil ||
                             c.BaseType == BoulderDataTypes.BaseType.Elevator
                             ? Color.Transparent
-                            : Color.White * (float)c.Discovered;
+                            : Color.White * c.Discovered;
                     }
                 }
 
@@ -206,9 +206,8 @@ namespace Boulder
                 zoomWidth = defaultZoomWidth;
                 UpdateZoom(false);
 
-                Point p = CameraBoulder.Instance.WorldPosToLevelPos(Statics.mainChar.Position.Vec2ToPoint());
-                focus = p;
-                myPos = focus;
+                focus = CameraBoulder.Instance.WorldPosToLevelPos(Statics.mainChar.Position.Vec2ToPoint());
+                playerPos = focus;
                 flip = Statics.mainChar.VeloSens ? SpriteEffects.FlipHorizontally :
                     SpriteEffects.None;
                 UpdateFocus();
@@ -349,8 +348,7 @@ namespace Boulder
             // zoom widens, and stays at 1 over the lowest 20% of the zoom range.
             if (stick != Vector2.Zero && MaximinusGame.CurrentFrame % 2 == 0)
             {
-                int speed = 1;
-                speed *= (int)MathHelper.Lerp(1, 8, Maximinus.Utils.clampRatio(-.2f + (float)(zoomWidth - zoomWidthMinimum) / (zoomWidthMaximum - zoomWidthMinimum)));
+                int speed = (int)MathHelper.Lerp(1, 8, Maximinus.Utils.clampRatio(-.2f + (float)(zoomWidth - zoomWidthMinimum) / (zoomWidthMaximum - zoomWidthMinimum)));
                 focus.X += speed *
                     (Math.Abs(stick.X) < .2f ? 0 : Math.Sign(stick.X));
                 focus.Y -= speed *
@@ -385,11 +383,11 @@ namespace Boulder
                         if (focus != transitionEnd)
                         {
                             transitionStart = focus;
-                            float t = Microsoft.Xna.Framework.Vector2.Distance(transitionStart.PointToVec2(), transitionEnd.PointToVec2());
-                            t = (int)t;
+                            float distance = Microsoft.Xna.Framework.Vector2.Distance(transitionStart.PointToVec2(), transitionEnd.PointToVec2());
+                            distance = (int)distance;
                             // Glide time is the distance divided by 150; for example 300 cells
                             // takes 2 seconds.
-                            focusOnPlayerTimer.Reset(MaximinusGame.gameTime, t / 150f);
+                            focusOnPlayerTimer.Reset(MaximinusGame.gameTime, distance / 150f);
                         }
                         break;
                 }
@@ -430,7 +428,7 @@ namespace Boulder
                 int mapAreaLeft = destRectBorders.X + UnrollStart;
                 if (!textureReady) return;
 
-                Color custom = Color.White;
+                Color tint = Color.White;
 
                 Rectangle rm = destRectMap;
                 // Every map element is shifted left by the part not yet unrolled, then cut at
@@ -445,12 +443,12 @@ namespace Boulder
                         rm.Width -= cutHidden;
                     }
                     else { cutHidden = 0; }
-                    float ratioCustomUnroll = (float)rm.Width / destRectMap.Width;
+                    float ratioMapUnroll = (float)rm.Width / destRectMap.Width;
                     // Texture source width is cut in proportion to the visible width, keeping its
                     // right side so the map slides out with the scroll.
-                    int final = (int)(texSrcRect.Width * ratioCustomUnroll);
+                    int mapSrcWidth = (int)(texSrcRect.Width * ratioMapUnroll);
                     MaximinusGame.Draw2D.SpriteBatch.Draw(textureTrans, rm,
-                        new Rectangle(texSrcRect.X + texSrcRect.Width - final, texSrcRect.Y, final, texSrcRect.Height), custom);
+                        new Rectangle(texSrcRect.X + texSrcRect.Width - mapSrcWidth, texSrcRect.Y, mapSrcWidth, texSrcRect.Height), tint);
                 }
 
                 // The pulsing mask is drawn only once the map is fully unrolled.
@@ -473,9 +471,9 @@ namespace Boulder
                 float ratioBorderUnroll = (float)rb.Width / destRectBorders.Width;
                 int finalBorderWidth = (int)(TexInsideBorders.Width * ratioBorderUnroll);
                 MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, rb,
-                    new Rectangle(TexInsideBorders.X + TexInsideBorders.Width - finalBorderWidth, TexInsideBorders.Y, finalBorderWidth, TexInsideBorders.Height), custom);
+                    new Rectangle(TexInsideBorders.X + TexInsideBorders.Width - finalBorderWidth, TexInsideBorders.Y, finalBorderWidth, TexInsideBorders.Height), tint);
 
-                float imaginaryBorder = 1 + .5f * MaximinusGame.PulsingRatioSmooth(gameTime, 1);
+                float iconScale = 1 + .5f * MaximinusGame.PulsingRatioSmooth(gameTime, 1);
 
                 if (Main.V2Zombies)
                 {
@@ -502,7 +500,7 @@ namespace Boulder
                         {
                             MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, v2,
                                 TexZombieIcon, Color.White, 0, originFace,
-                                imaginaryBorder, SpriteEffects.None, 0);
+                                iconScale, SpriteEffects.None, 0);
                         }
                     }
                 }
@@ -510,18 +508,18 @@ namespace Boulder
 
                 // The player face shows only when the player is within the view plus one cell; the
                 // +0.5 centres it on the cell.
-                if (Math.Abs(myPos.X - focus.X) < zoomWidth / 2 + 1 && Math.Abs(myPos.Y - focus.Y) < zoomWidth / 2 + 1)
+                if (Math.Abs(playerPos.X - focus.X) < zoomWidth / 2 + 1 && Math.Abs(playerPos.Y - focus.Y) < zoomWidth / 2 + 1)
                 {
                     Vector2 dest = destRectMap.Center.PointToVec2()
-                        + Vector2.UnitX * (myPos.X - focus.X + .5f) / ((float)zoomWidth / destRectMap.Width)
-                        + Vector2.UnitY * (myPos.Y - focus.Y + .5f) / ((float)zoomWidth / destRectMap.Height);
+                        + Vector2.UnitX * (playerPos.X - focus.X + .5f) / ((float)zoomWidth / destRectMap.Width)
+                        + Vector2.UnitY * (playerPos.Y - focus.Y + .5f) / ((float)zoomWidth / destRectMap.Height);
                     dest.X -= (UnrollEnd - UnrollStart - unrollWidth);
 
                     if (dest.X > mapAreaLeft)
                     {
                         MaximinusGame.Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, dest,
-                            TexFace, custom, 0, originFace,
-                            imaginaryBorder, flip, 0);
+                            TexFace, tint, 0, originFace,
+                            iconScale, flip, 0);
                     }
                 }
                 #endregion
