@@ -147,7 +147,7 @@ namespace Boulder
             for (int i = 0; i < SFXloops.Count; i++)
             {
                 // Loop 1 (Fuse) fades with ratio 1, others with 30.
-                int incrementRatio = i == 1 ? 1 : 30;
+                int fadeFrames = i == (int)SFXLOOPID.Fuse ? 1 : 30;
                 // All loops fade out when gameplay stops or no level is loaded.
                 if (!Statics.UpdateGameplay || Boulder.Level.Instance == null || !Boulder.Level.Instance.Loaded) SFXloopStatuses[i] = false;
                 if (SFXloopStatuses[i])
@@ -160,7 +160,7 @@ namespace Boulder
                     }
                     if (SFXloops[i].Volume < SFXVolume)
                     {
-                        SFXloops[i].Volume = Utils.incrementRatio(SFXloops[i].Volume, incrementRatio);
+                        SFXloops[i].Volume = Utils.incrementRatio(SFXloops[i].Volume, fadeFrames);
                         SFXloops[i].Volume = Math.Min(SFXloops[i].Volume, SFXVolume);
                     }
                 }
@@ -169,7 +169,7 @@ namespace Boulder
                     // A loop stops only once its volume reaches zero.
                     if (SFXloops[i].Volume != 0f)
                     {
-                        SFXloops[i].Volume = Utils.decrementRatio(SFXloops[i].Volume, incrementRatio);
+                        SFXloops[i].Volume = Utils.decrementRatio(SFXloops[i].Volume, fadeFrames);
                     }
                     else if (SFXloops[i].State == SoundState.Playing)
                     {

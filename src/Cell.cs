@@ -325,7 +325,7 @@ namespace Boulder
             if (!mustBeVisibleOnMap || Discovered == 1)
             {
                 ZombieDynItem z;
-                if (GetZombie(out z) && z.IsObjZombieAlive)
+                if (GetZombie(out z) && z.IsZombieAlive)
                 {
                     return true;
                 }

@@ -24,7 +24,7 @@ namespace Boulder
         /// Frames one movement lasts when Speed is counted against 40; with Speed 2 that is 20. A
         /// Speed that does not divide 40 would leave a remainder here.
         /// </summary>
-        protected const int NbFramesByMovement = (40 / Speed);
+        protected const int NbFramesByMovement = (Statics.MapCellSize / Speed);
         protected static Rectangle TexLiquid;
         // Common to all dynamic items
         public readonly int Size;
@@ -163,7 +163,7 @@ namespace Boulder
             // Variables for optimizations
             if (!IsSolidRatherThanLiquid)
                 UpdateOffsetLiquidItem();
-            OriginFloat = Vector2.One * (float)Size / 2;
+            OriginFloat = Vector2.One * Size / 2;
             if (Size > Statics.MapCellSize || Statics.MapCellSize % Size != 0)
                 throw new Exception("texture size not correct : should be a divider of " + Statics.MapCellSize);
             // Variable for AboveWater
@@ -233,13 +233,13 @@ namespace Boulder
         {
             int localMvmtSens = IsSolidRatherThanLiquid ? (Utils.RandomBool ? 1 : -1) : movementSens;
             // Somewhat complex alg to allow different tests on solid and liquids
-            bool canSlideDirectlyLeft;
+            bool canSlide;
             BaseType baseTypeBelow;
             int newSubIndex, shift;
-            foreach (int stillRetrievingSides in Statics.Sides)
+            foreach (int side in Statics.Sides)
             {
                 //Special case of cells a floor under a main cell
-                canSlideDirectlyLeft = false;
+                canSlide = false;
                 if (IsSolidRatherThanLiquid)
                 {
                     // Exception of coral
@@ -252,11 +252,11 @@ namespace Boulder
                         return false;
                     }
                     // Two cells are tested to allow boulders to go through unit cells
-                    canSlideDirectlyLeft =
-                        Level.Instance.GetCell(PosInLevel.X + NeighborsOffsets[0].X * stillRetrievingSides * localMvmtSens,
+                    canSlide =
+                        Level.Instance.GetCell(PosInLevel.X + NeighborsOffsets[0].X * side * localMvmtSens,
                                                PosInLevel.Y + NeighborsOffsets[0].Y).CanReceiveNewSolid
                                                &&
-                        Level.Instance.GetCell(PosInLevel.X + NeighborsOffsets[1].X * stillRetrievingSides * localMvmtSens,
+                        Level.Instance.GetCell(PosInLevel.X + NeighborsOffsets[1].X * side * localMvmtSens,
                                             PosInLevel.Y + NeighborsOffsets[1].Y).CanReceiveNewSolid;
                 }
                 else // Liquid case
@@ -264,7 +264,7 @@ namespace Boulder
                     // Stepping past the cell edge moves to the other half of the next cell: index
                     // -1 becomes 1 in the cell to the left, and index 2 becomes 0 in the cell to
                     // the right.
-                    newSubIndex = subIndex.X + stillRetrievingSides * localMvmtSens;
+                    newSubIndex = subIndex.X + side * localMvmtSens;
                     shift = 0;
                     // Specific case, changing cell
                     if (newSubIndex == -1)
@@ -273,14 +273,14 @@ namespace Boulder
                     }
                     else if (newSubIndex == 2)
                     {
-                        newSubIndex = 2 - 2; shift++;
+                        newSubIndex -= 2; shift++;
                     }
                     // Different test on newSubIndex and subIndex.Y ? Aka have to change Cell ?
-                    canSlideDirectlyLeft = Level.Instance.GetCell(PosInLevel.X + shift, PosInLevel.Y).CanReceiveNewLiquid(newSubIndex, subIndex.Y);
+                    canSlide = Level.Instance.GetCell(PosInLevel.X + shift, PosInLevel.Y).CanReceiveNewLiquid(newSubIndex, subIndex.Y);
                 }
-                if (canSlideDirectlyLeft)
+                if (canSlide)
                 {
-                    slideSens = (stillRetrievingSides * localMvmtSens == 1) ? Direction.Right : Direction.Left;
+                    slideSens = (side * localMvmtSens == 1) ? Direction.Right : Direction.Left;
                     return true;
                 }
             }
@@ -483,9 +483,9 @@ namespace Boulder
 
         protected void Draw(Rectangle srcTex)
         {
-            Vector2 posReToPlayAll = Drawing2D.RoundFloatPos(OriginFloat + CameraBoulder.Instance.LevelPosToScreenPos(PosInLevel) + Utils.PointToVec2(offset) + OffsetForSmallItems);
+            Vector2 screenPos = Drawing2D.RoundFloatPos(OriginFloat + CameraBoulder.Instance.LevelPosToScreenPos(PosInLevel) + Utils.PointToVec2(offset) + OffsetForSmallItems);
             if (IsSolidRatherThanLiquid)
-                posReToPlayAll.X -= 2; // because boulders are smaller than 40, this add a little displacement from the cell to the left, it lie more
+                screenPos.X -= 2; // because boulders are smaller than 40, this add a little displacement from the cell to the left, it lie more
 
             float colorIntensity = MathHelper.Lerp(1f, 0.77f, AboveLiquid.Transition);
             // Water is drawn darker, multiplied by 0.7529412, on top of the darkening applied when
@@ -495,7 +495,7 @@ namespace Boulder
 
             MaximinusGame.Draw2D.SpriteBatch.Draw(
                 Textures.Sheet.Texture,
-                posReToPlayAll,
+                screenPos,
                 srcTex,
                 color * colorIntensity,
                 rotation,

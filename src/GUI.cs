@@ -114,11 +114,11 @@ namespace Boulder
 			// reconnect pad
 			if(uiBoxReconnectPad.Transition > 0) {
 				uiBoxReconnectPad.Draw(Game.gameTime);
-				CustomDigits.Draw((int) ((Utils.Input)Statics.input).PlayerIndex + 1, uiBoxReconnectPad.ActualCenterPos + Vector2.UnitX * 100, Color.White * uiBoxReconnectPad.Transition, 4f);
+				CustomDigits.Draw((int) Statics.input.PlayerIndex + 1, uiBoxReconnectPad.ActualCenterPos + Vector2.UnitX * 100, Color.White * uiBoxReconnectPad.Transition, 4f);
 			}
 			// The reconnect prompt appears only inside a loaded level, and its digit is the
 			// 1-based player index.
-			uiBoxReconnectPad.Shown = Level.Instance != null && Level.Instance.Loaded && ((InputV2)Statics.input).SinglePadDisconnected;
+			uiBoxReconnectPad.Shown = Level.Instance != null && Level.Instance.Loaded && Statics.input.SinglePadDisconnected;
 
 
 			// try again button
@@ -186,7 +186,7 @@ namespace Boulder
 				Color o2 = new Color(0, 148, 255); // defualt O2 color
 				// Below half oxygen, the bar colour pulses toward red.
 				if(oxygenRemaining < 0.5f)
-					o2 = Utils.LerpColor(o2, Color.Red, (float) Game.PulsingRatio(Game.gameTime, 0.5f));
+					o2 = Utils.LerpColor(o2, Color.Red, Game.PulsingRatio(Game.gameTime, 0.5f));
 
 				// The bar is cropped to oxygenRemaining of the texture width. For example, a
 				// 120-pixel texture at 0.25 shows 30 pixels. The delimiter marker is then placed
@@ -225,15 +225,15 @@ namespace Boulder
 
 				// the mark
 				if(Tool.Current.rateOfFire.RatioNeededByShot > 0.1f && Tool.Current.rateOfFire.RatioNeededByShot <= 0.5f) {
-					int remainingBefore = (int) (rateOfFireAnimPlayer.Animation.Layers[0].Tex.Width * Tool.Current.rateOfFire.RatioNeededByShot);
-					Rectangle pageDelimitor = new Rectangle((int) (uiBoxRateOfFire.ActualCenterPos.X - rateOfFireAnimPlayer.Animation.Layers[0].Tex.Width / 2 + remaining) - remainingBefore, (int) (uiBoxRateOfFire.ActualCenterPos.Y - rateOfFireAnimPlayer.Animation.Layers[0].Tex.Height / 2), 5, rateOfFireAnimPlayer.Animation.Layers[0].Tex.Height);
+					int shotWidth = (int) (rateOfFireAnimPlayer.Animation.Layers[0].Tex.Width * Tool.Current.rateOfFire.RatioNeededByShot);
+					Rectangle shotMark = new Rectangle((int) (uiBoxRateOfFire.ActualCenterPos.X - rateOfFireAnimPlayer.Animation.Layers[0].Tex.Width / 2 + remaining) - shotWidth, (int) (uiBoxRateOfFire.ActualCenterPos.Y - rateOfFireAnimPlayer.Animation.Layers[0].Tex.Height / 2), 5, rateOfFireAnimPlayer.Animation.Layers[0].Tex.Height);
 
-					// The loop steps left by remainingBefore until it passes the bar's left edge.
-					// If remainingBefore came out as 0 it would never end; the 0.1 lower bound
+					// The loop steps left by shotWidth until it passes the bar's left edge.
+					// If shotWidth came out as 0 it would never end; the 0.1 lower bound
 					// above keeps that from happening for bars wider than 10 pixels.
-					while(pageDelimitor.X > (uiBoxRateOfFire.ActualCenterPos.X - rateOfFireAnimPlayer.Animation.Layers[0].Tex.Width / 2)) {
-						Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, pageDelimitor, rateOfFireDelimitor, Color.White * uiBoxRateOfFire.Transition);
-						pageDelimitor.X -= remainingBefore;
+					while(shotMark.X > (uiBoxRateOfFire.ActualCenterPos.X - rateOfFireAnimPlayer.Animation.Layers[0].Tex.Width / 2)) {
+						Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, shotMark, rateOfFireDelimitor, Color.White * uiBoxRateOfFire.Transition);
+						shotMark.X -= shotWidth;
 					}
 				}
 			}
@@ -278,12 +278,12 @@ namespace Boulder
 			uiBoxBagIsEmpty.Shown = ToolList.Instance.Shown && !ToolList.Instance.AnyToolAvailable;
 			uiBoxWarningRotation.Shown = Statics.mainChar.Alive && WorldRotator.WarningRatio < 1 && ToolList.Instance.UpdateGameplay && Tool.Current.Id == Tool.ID.WorldRotator;
 			if(uiBoxWarningRotation.Transition > 0) {
-				float mouseX = uiBoxWarningRotation.ActualCenterPos.X;
-				float mouseY = uiBoxWarningRotation.ActualCenterPos.Y - (uiBoxWarningRotation.InsideSize.Y / 4);
+				float centerX = uiBoxWarningRotation.ActualCenterPos.X;
+				float iconsY = uiBoxWarningRotation.ActualCenterPos.Y - (uiBoxWarningRotation.InsideSize.Y / 4);
 				Color color = Color.White * uiBoxWarningRotation.Transition;
-				Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, new Vector2 (mouseX - uiBoxWarningRotation.InsideSize.X / 4, mouseY), Tool.Tools[(int) Tool.ID.WorldRotator].iconRect, color, 0, Vector2.One * Shop.IconSize.X / 2f, 1f, SpriteEffects.None, 0);
-				Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, new Vector2 (mouseX, mouseY), warning, Color.White * (float) (1 - Math.Pow(Utils.PulsingRatio(WorldRotator.WarningRatio, 8.5f), 2)), 0, Vector2.One * (float) warning.Width / 2f, 1f, SpriteEffects.None, 0f);
-				Draw2D.SpriteBatch.Draw(StartShopPos.StartPos.Tex, new Vector2 (mouseX + uiBoxWarningRotation.InsideSize.X / 4, mouseY), null, color, 0, Vector2.One * (float) StartShopPos.StartPos.Tex.Width / 2f, 2f, SpriteEffects.None, 0);
+				Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, new Vector2 (centerX - uiBoxWarningRotation.InsideSize.X / 4, iconsY), Tool.Tools[(int) Tool.ID.WorldRotator].iconRect, color, 0, Vector2.One * Shop.IconSize.X / 2f, 1f, SpriteEffects.None, 0);
+				Draw2D.SpriteBatch.Draw(Textures.Sheet.Texture, new Vector2 (centerX, iconsY), warning, Color.White * (float) (1 - Math.Pow(Utils.PulsingRatio(WorldRotator.WarningRatio, 8.5f), 2)), 0, Vector2.One * warning.Width / 2f, 1f, SpriteEffects.None, 0f);
+				Draw2D.SpriteBatch.Draw(StartShopPos.StartPos.Tex, new Vector2 (centerX + uiBoxWarningRotation.InsideSize.X / 4, iconsY), null, color, 0, Vector2.One * StartShopPos.StartPos.Tex.Width / 2f, 2f, SpriteEffects.None, 0);
 			}
 
 			ToolList.Instance.Draw();
@@ -374,11 +374,11 @@ namespace Boulder
 					Color toolColor = Color.White * MathHelper.Lerp(0.45f, 1, IsSelected[i].Transition);
 					toolColor *= 0.9f;
 					toolColor *= isCurrentTool ? highlightTransition : Transition;
-					Color col2 = Color.Black * 0.9f * Transition;
+					Color unavailableColor = Color.Black * 0.9f * Transition;
 					// Each slot uses two texture layers, 2i and 2i+1, so Tex must hold at least 18
 					// layers for the nine slots.
-					Draw2D.SpriteBatch.Draw(Tex.Layers[i * 2].Tex, Game.Draw2D.ScreenSize / 2, null, available[i] ? toolColor : col2, 0, origin, scaleFactor, SpriteEffects.None, 0);
-					Draw2D.SpriteBatch.Draw(Tex.Layers[i * 2 + 1].Tex, Game.Draw2D.ScreenSize / 2, null, isCurrentTool ? Utils.LerpColor(Color.Black, Color.Red, Utils.SmoothStep(Utils.PulsingRatio(highlightSelected, 3.05f))) *  highlightTransition : Utils.LerpColor(available[i] ? Color.White * Transition : col2, Color.Red * Transition, IsSelected[i].Transition), 0, origin, scaleFactor, SpriteEffects.None, 0);
+					Draw2D.SpriteBatch.Draw(Tex.Layers[i * 2].Tex, Game.Draw2D.ScreenSize / 2, null, available[i] ? toolColor : unavailableColor, 0, origin, scaleFactor, SpriteEffects.None, 0);
+					Draw2D.SpriteBatch.Draw(Tex.Layers[i * 2 + 1].Tex, Game.Draw2D.ScreenSize / 2, null, isCurrentTool ? Utils.LerpColor(Color.Black, Color.Red, Utils.SmoothStep(Utils.PulsingRatio(highlightSelected, 3.05f))) *  highlightTransition : Utils.LerpColor(available[i] ? Color.White * Transition : unavailableColor, Color.Red * Transition, IsSelected[i].Transition), 0, origin, scaleFactor, SpriteEffects.None, 0);
 
 					// draw tool icon
 					// itemPos[i] is different since all those images below are full screen format, they are not 128x128 icon like in shop
@@ -470,8 +470,7 @@ namespace Boulder
 				angl += Math.PI / 8;
 				angl += MathHelper.PiOver2;
 				angl = Utils.AngleRadInTwoPiRange(angl);
-				const double oneOverEightPi = MathHelper.PiOver4;
-				angl /= oneOverEightPi;
+				angl /= MathHelper.PiOver4;
 				selection = (int) angl + 1;
 			}
 		}

@@ -193,7 +193,7 @@ namespace Boulder
                     else if (Intro.cabin1CloseEnough && !Intro.cabin1HoppedInto)
                         Statics.mainChar.HandleInput(-Vector2.UnitX / 2);
                     else if (Intro.cabin1HoppedInto && !Intro.cabin1Finished)
-                        Statics.mainChar.HandleInput(-Vector2.UnitY / 1 + Vector2.UnitX * 0.01f); // X adjustment, because sometimes space does not get pressed because you stay too long in the elevator.
+                        Statics.mainChar.HandleInput(-Vector2.UnitY + Vector2.UnitX * 0.01f); // X adjustment, because sometimes space does not get pressed because you stay too long in the elevator.
                     else if (Intro.cabin1Finished && !Intro.cabin1HoppedOutOf)
                     {
                         if (PersistentEntities.ElevatorHasCatchedCharacter)

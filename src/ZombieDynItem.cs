@@ -17,7 +17,7 @@ namespace Boulder
 
         const float maxSpeed = 0.25f;
 
-        Character obj;
+        Character character;
         State state;
         double stateChangeTime;
         Vector2 OffsetStuckOnPlayer;
@@ -33,10 +33,10 @@ namespace Boulder
         public ZombieDynItem(Cell MyParentCell, Character.Type zombieType) : base(MyParentCell, new Rectangle(0, 0, Statics.MapCellSize, Statics.MapCellSize), SolidType.Empty, Color.Transparent)
         {
 
-            obj = new Character(false, zombieType);
-            obj.myZombieID = ID;
-            obj.Reset(PosInLevel);
-            obj.PositionChangeTeleport = obj.Position + Vector2.UnitY * Statics.MapCellSize / 6f;
+            character = new Character(false, zombieType);
+            character.myZombieID = ID;
+            character.Reset(PosInLevel);
+            character.PositionChangeTeleport = character.Position + Vector2.UnitY * Statics.MapCellSize / 6f;
             speed = MathHelper.Lerp(maxSpeed / 2, maxSpeed, Level.IsIntro ? 1 : Utils.RandomRatio);
             OffsetStuckOnPlayer = Vector2.Zero;
             deathTime = -1;
@@ -45,7 +45,7 @@ namespace Boulder
 
         public override void Draw()
         {
-            obj.Draw(MaximinusGame.gameTime);
+            character.Draw(MaximinusGame.gameTime);
         }
 
         /// <summary>
@@ -55,8 +55,8 @@ namespace Boulder
         public override void Update()
         {
             if (Level.IsIntro && !Intro.V2watchingZombies) return;
-            obj.Update(MaximinusGame.gameTime);
-            Cell c = Level.Instance.GetCell(obj.PosLevel);
+            character.Update(MaximinusGame.gameTime);
+            Cell c = Level.Instance.GetCell(character.PosLevel);
             if(c != MyParentCell)
             {
                 // On retire
@@ -66,7 +66,7 @@ namespace Boulder
                 // On ajoute
                 MyParentCell.ZombieChange(ID, true);
             }
-            if (obj.Alive)
+            if (character.Alive)
                 UpdateAI();
             else
             {
@@ -80,7 +80,7 @@ namespace Boulder
         }
         public void ChangeGravity(bool sens, Point DataSizeWithGravity)
         {
-            obj.ChangeGravity(sens, DataSizeWithGravity);
+            character.ChangeGravity(sens, DataSizeWithGravity);
         }
 
         /// <summary>
@@ -91,12 +91,11 @@ namespace Boulder
         {
             if(!Level.IsIntro && Statics.mainChar.Alive && state != State.StuckOnPlayer)
             {
-                Rectangle myBoundingBox = obj.Outline;
-                if (myBoundingBox.Intersects(Statics.mainChar.Outline))
+                if (character.Outline.Intersects(Statics.mainChar.Outline))
                 {
-                    OffsetStuckOnPlayer = obj.Position - Statics.mainChar.Position;
+                    OffsetStuckOnPlayer = character.Position - Statics.mainChar.Position;
                     bool isOnRight = OffsetStuckOnPlayer.X < 0;
-                    obj.EatPlayer(isOnRight);
+                    character.EatPlayer(isOnRight);
                     Statics.mainChar.KillZombification(isOnRight);
                     ChangeState(State.StuckOnPlayer);
                 }
@@ -104,25 +103,25 @@ namespace Boulder
 
             Vector2 dir = Vector2.UnitX * speed;
             //Aversion des bords de la Zone de départ (si obstacle en face, dans le sens contraire)
-            if (state != State.StuckOnPlayer && Level.Instance.TooCloseFromStartPos(obj.PosLevel, 2))
+            if (state != State.StuckOnPlayer && Level.Instance.TooCloseFromStartPos(character.PosLevel, 2))
             {
                 // Inside the wider margin of 2 around the start area, the zombie turns away from
                 // the start cell when it is at the inner edge or blocked ahead; otherwise it keeps
                 // its heading.
-                if (Level.Instance.TooCloseFromStartPos(obj.PosLevel) || !Level.Instance.GetCell(new Point(obj.PosLevel.X + (obj.VeloSens ? 1 : -1), obj.PosLevel.Y)).CanReceiveNewSolid)
+                if (Level.Instance.TooCloseFromStartPos(character.PosLevel) || !Level.Instance.GetCell(new Point(character.PosLevel.X + (character.VeloSens ? 1 : -1), character.PosLevel.Y)).CanReceiveNewSolid)
                 {
                     // Fuire la zone de départ
-                    dir *= Math.Sign(obj.PosLevel.X - Level.Instance.StartCell.RealPosInLevel.X);
+                    dir *= Math.Sign(character.PosLevel.X - Level.Instance.StartCell.RealPosInLevel.X);
                 }
                 else
                 {
                     // Hop, demi tour des familles
-                    dir *= obj.VeloSens ? 1 : -1;
+                    dir *= character.VeloSens ? 1 : -1;
                 }
             }
             else if (Level.IsIntro)
             {
-                if (!Intro.V2RunAway && obj.PosLevel.X <= 51) Intro.V2RunAway = true;
+                if (!Intro.V2RunAway && character.PosLevel.X <= 51) Intro.V2RunAway = true;
                 switch (state)
                 {
                     case State.StuckOnPlayer:
@@ -135,11 +134,11 @@ namespace Boulder
                         {
                             if (state != State.StuckOnPlayer && c.Alive)
                             {
-                                if (obj.Outline.Intersects(c.Outline))
+                                if (character.Outline.Intersects(c.Outline))
                                 {
                                     ChangeState(State.StuckOnPlayer);
                                     dir *= 0;
-                                    obj.EatPlayer(false);
+                                    character.EatPlayer(false);
                                     c.KillZombification(false);
                                     MinerBeingEaten = c;
                                 }
@@ -158,7 +157,7 @@ namespace Boulder
                         dir *= 0;
                         if (CurrentStateDuration > 1f)
                         {
-                            if (obj.MainAnimFrameIndex == 0 && Utils.OneChanceOutOf(3))
+                            if (character.MainAnimFrameIndex == 0 && Utils.OneChanceOutOf(3))
                             {
                                 ChangeState(State.Wander);
                                 dir *= Utils.RandomBool ? 1 : -1;
@@ -171,7 +170,7 @@ namespace Boulder
                             ChangeState(State.Attack);
                             break;
                         }
-                        dir *= obj.VeloSens ? 1 : -1;
+                        dir *= character.VeloSens ? 1 : -1;
                         if (Utils.OneChanceOutOf(100))
                         {
                             if (Utils.RandomBool)
@@ -185,7 +184,7 @@ namespace Boulder
                         // player is in range.
                         if (IsPlayerInRange && !Utils.OneChanceOutOf(500))
                         {
-                            dir *= Math.Sign(Statics.mainChar.PosLevel.X - obj.PosLevel.X);
+                            dir *= Math.Sign(Statics.mainChar.PosLevel.X - character.PosLevel.X);
                         }
                         else
                             ChangeState(State.Rest);
@@ -198,14 +197,14 @@ namespace Boulder
                             dir *= Utils.RandomBool ? 1 : -1;
                         }
                         else
-                            obj.PositionChangeTeleport = Statics.mainChar.Position + OffsetStuckOnPlayer;
+                            character.PositionChangeTeleport = Statics.mainChar.Position + OffsetStuckOnPlayer;
                         break;
                     default:
                         break;
                 }
             }
 
-            obj.HandleInput(dir);
+            character.HandleInput(dir);
         }
 
         private void ChangeState(State newState)
@@ -227,7 +226,7 @@ namespace Boulder
             get
             {
                 // The range is a distance of under 20, measured between level positions.
-                return Statics.mainChar.Alive && (Utils.PointDistance(Statics.mainChar.PosLevel, obj.PosLevel) < 20);
+                return Statics.mainChar.Alive && (Utils.PointDistance(Statics.mainChar.PosLevel, character.PosLevel) < 20);
             }
         }
 
@@ -235,18 +234,18 @@ namespace Boulder
         {
             get
             {
-                return obj.ZombieType;
+                return character.ZombieType;
             }
         }
 
-        public bool IsObjZombieAlive
+        public bool IsZombieAlive
         {
             get
             {
-                return obj.Alive;
+                return character.Alive;
             }
         }
 
-        public void KillExplosion() { if (obj.Alive) { obj.KillBloodExplosion(); Level.Instance.KillCount++; } }
+        public void KillExplosion() { if (character.Alive) { character.KillBloodExplosion(); Level.Instance.KillCount++; } }
     }
 }

@@ -46,7 +46,7 @@ namespace Boulder.Tests
                 Assert.Equal(2, DynamicItem.zombieItems.Count);
                 foreach (Point p in new[] { ZombieA, ZombieB })
                 {
-                    Assert.True(ZombieIn(p) != null && ZombieIn(p).IsObjZombieAlive, "no live zombie at " + p);
+                    Assert.True(ZombieIn(p) != null && ZombieIn(p).IsZombieAlive, "no live zombie at " + p);
                     Assert.Equal(Character.Type.ZombieBasic, ZombieIn(p).ZombieType);
                     Assert.Equal(BaseType.Empty, At(p).BaseType);
                 }
@@ -78,7 +78,7 @@ namespace Boulder.Tests
             game.Locked(() =>
             {
                 ZombieDynItem red = ZombieIn(Statics.mainChar.PosLevel);
-                Assert.True(red != null && red.IsObjZombieAlive, "no zombie where he was");
+                Assert.True(red != null && red.IsZombieAlive, "no zombie where he was");
                 Assert.Equal(Character.Type.ZombieRedTie, red.ZombieType);
             });
             Assert.True(game.FramesUntil(() => GUI.Instance.uiBoxRespawn.Shown, 300), "no TRY AGAIN");
@@ -104,7 +104,7 @@ namespace Boulder.Tests
                 Level.Instance.MineCell(new Point(12, 19), false, false);
                 Teleport(new Point(12, 19));
             });
-            Assert.True(game.FramesUntil(() => !ZombieIn(ZombieA).IsObjZombieAlive, 10), "the pickaxe did not kill it");
+            Assert.True(game.FramesUntil(() => !ZombieIn(ZombieA).IsZombieAlive, 10), "the pickaxe did not kill it");
             // The rest of the swing goes on hitting the dead zombie's cell.
             game.Frames(10);
             Assert.Equal(1, game.Get(() => Level.Instance.KillCount));
@@ -114,7 +114,7 @@ namespace Boulder.Tests
             {
                 Cell b = At(ZombieB);
                 Level.Instance.ExplosionAt(CameraBoulder.Instance.LevelPosToWorldPos(ZombieB) + new Vector2(20, 20), 1.5f, 0f, new List<Cell> { b }, false);
-                Assert.False(ZombieIn(ZombieB).IsObjZombieAlive);
+                Assert.False(ZombieIn(ZombieB).IsZombieAlive);
                 // A second blast over the dead one.
                 b.Destroy(true, false);
             });
@@ -136,7 +136,7 @@ namespace Boulder.Tests
                 Cell above = At(new Point(ZombieA.X, ZombieA.Y - 1));
                 above.SolidIndex = DynamicItem.NewSolid(above, SolidType.Boulder, new Point(ZombieA.X, ZombieA.Y - 1));
             });
-            Assert.True(game.FramesUntil(() => !ZombieIn(ZombieA).IsObjZombieAlive, 300), "not crushed");
+            Assert.True(game.FramesUntil(() => !ZombieIn(ZombieA).IsZombieAlive, 300), "not crushed");
             Assert.Equal(0, game.Get(() => Level.Instance.KillCount));
         }
 
