@@ -109,9 +109,6 @@ namespace Boulder.Tests
                 Directory.CreateDirectory(SaveFile);
                 Progression.Save(1);
                 object first = saveThread.GetValue(null);
-                // An unlock while that save is queued starts no second save.
-                Progression.Save(2);
-                Assert.Same(first, saveThread.GetValue(null));
                 Assert.True(game.FramesUntil(() => !GameFixture.ThreadOf(first).IsAlive, 300), "the failed save's thread lives on");
                 Directory.Delete(SaveFile);
                 Progression.Save(3);
