@@ -152,6 +152,8 @@ namespace Boulder
                 switch (Level.Instance.DynamicGrav)
                 {
                     case Level.DynamicGravity.Down:	 //no change
+                    // ChangeGravity sets only the four gravities; any other value is unrotated.
+                    default:
                         rtn = Pos;
                         break;
                     case Level.DynamicGravity.Right:
@@ -162,9 +164,6 @@ namespace Boulder
                         break;
                     case Level.DynamicGravity.Up:
                         rtn = new Point(Level.Instance.DataSize.X - 1 - Pos.X, Level.Instance.DataSize.Y - 1 - Pos.Y);
-                        break;
-                    default: // ChangeGravity sets only the four above; any other value is unrotated
-                        rtn = Pos;
                         break;
                 }
                 return rtn;

@@ -135,7 +135,10 @@ namespace Boulder
 
             switch (dynamicGravity)
             {
-                case DynamicGravity.Down: return Cells[levelPos.X, levelPos.Y];
+                case DynamicGravity.Down:
+                // ChangeGravity wraps the enum into Down..Left, so the four cases cover every value
+                // it can set. Any other value reads the grid unrotated, as Down.
+                default: return Cells[levelPos.X, levelPos.Y];
                 // Gravity rotates the view, not the stored grid: Cells stays indexed by its
                 // unrotated DataSize and each case maps a rotated position back. With Right, level
                 // (x, y) reads Cells[y, DataSize.Y - 1 - x], so on a 10x6 grid the rotated view is
@@ -143,9 +146,6 @@ namespace Boulder
                 case DynamicGravity.Right: return Cells[levelPos.Y, DataSize.Y - 1 - levelPos.X];
                 case DynamicGravity.Up: return Cells[DataSize.X - 1 - levelPos.X, DataSize.Y - 1 - levelPos.Y];
                 case DynamicGravity.Left: return Cells[DataSize.X - 1 - levelPos.Y, levelPos.X];
-                // The four cases above cover every value that ChangeGravity can set, because it
-                // wraps the enum into Down..Left. Any other value reads the grid unrotated, as Down.
-                default: return Cells[levelPos.X, levelPos.Y];
             }
         }
 
